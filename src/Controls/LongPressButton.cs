@@ -1,0 +1,32 @@
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace JalviFen.Controls
+{
+    /// <summary>
+    /// Button with a longpress command
+    /// </summary>
+    public class LongPressButton : Button
+    {
+        public static readonly BindableProperty LongPressCommandProperty =
+            BindableProperty.Create(nameof(LongPressCommand), typeof(ICommand), typeof(LongPressButton), null);
+
+        public ICommand LongPressCommand
+        {
+            get => (ICommand)GetValue(LongPressCommandProperty);
+            set => SetValue(LongPressCommandProperty, value);
+        }
+
+        /// <summary>
+        /// Expected to be called by platform code that detects the long press. LongPressCommand
+        /// must be bound beforehand; there is no null check.
+        /// </summary>
+        public void SendLongPress()
+        {
+            if (LongPressCommand.CanExecute(null))
+            {
+                LongPressCommand.Execute(null);
+            }
+        }
+    }
+}

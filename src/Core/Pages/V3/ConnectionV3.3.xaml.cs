@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace JalviFen.Core.Pages.V3
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ConnectionV3 : ContentPage
+    {
+    }
+}

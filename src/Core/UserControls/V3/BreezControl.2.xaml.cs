@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace JalviFen.Core.UserControls.V3
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class BreezControl : ContentView
+	{
+		public BreezControl ()
+		{
+			// Builds the XAML-declared breeze controls; without this call the view renders empty.
+			InitializeComponent ();
+		}
+	}
+}

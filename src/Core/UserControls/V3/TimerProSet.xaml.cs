@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace JalviFen.Core.UserControls.V3
+{
+      public partial class TimerProSet : ContentView
+      {
+         /// <summary>
+         /// Layout and bindings come from the paired XAML file.
+         /// </summary>
+         public TimerProSet()
+         {
+            // Loads the XAML layout; named elements stay null until it runs.
+            InitializeComponent();
+         }
+      }
+}
