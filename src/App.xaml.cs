@@ -48,13 +48,13 @@ namespace JalviFen
 
         public App(IPlatformInitializer initializer) : base(initializer)
         {
-            SetLocale();
         }
 
         public App(){ }
 
         protected override async void OnInitialized()
         {
+            SetLocale();
             InitializeComponent();
 
             //Config variable for different customer skins etc
@@ -252,6 +252,8 @@ namespace JalviFen
                 Thread.CurrentThread.CurrentCulture = brazilCulture;
                 Thread.CurrentThread.CurrentUICulture = brazilCulture;
             }
+            CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture;
+            CultureInfo.DefaultThreadCurrentUICulture = Thread.CurrentThread.CurrentUICulture;
         }
 
 

@@ -1,5 +1,8 @@
+using Xamarin.Forms.Xaml;
+
 namespace JalviFen.Core.Styles
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrirozoStyle : Xamarin.Forms.ResourceDictionary
     {
         public PrirozoStyle()

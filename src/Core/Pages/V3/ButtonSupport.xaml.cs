@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace JalviFen.Core.Pages.V3
 {
-    [XamlFilePath("Pages\\V3\\ButtonSupport.xaml")]
     public partial class ButtonSupport : ContentPage
     {
         public ButtonSupport()

@@ -1,5 +1,3 @@
-using MibeTec.BackEnd.APIManager.Services;
-using JalviFen.Core.ViewModels.Devices;
 using Xamarin.Forms.Xaml;
 
 namespace JalviFen.Core.Pages.V3

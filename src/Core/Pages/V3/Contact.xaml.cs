@@ -7,7 +7,6 @@ using Prism.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using BackendLib.Helpers;
 
 namespace JalviFen.Core.Pages.V3
 {

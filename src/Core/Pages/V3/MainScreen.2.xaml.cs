@@ -1,16 +1,14 @@
 using Microsoft.AppCenter.Analytics;
 using Rg.Plugins.Popup.Extensions;
-using JalviFen.Services;
 using JalviFen.Core.Services;
 using JalviFen.Core.ViewModels.V3;
 using System;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace JalviFen.Core.Pages.V3
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Pages\\V3\\MainScreen.xaml")]
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class MainScreen : ContentPage
     {
         public MainScreen()
@@ -172,7 +170,15 @@ namespace JalviFen.Core.Pages.V3
                 // Only the current device's label takes a long press for options; other rows open
                 // options through the menu button.
                 currentLabel.SetBinding(TouchEffect.LongPressCommandProperty, new Binding("BindingContext.ShowOptions", source: StackSnoozes));
-                currentLabel.SetBinding(TouchEffect.LongPressCommandParameterProperty, new Binding("Id"));
+                currentLabel.SetBinding(TouchEffect.LongPressCommandParameterProperty, new MultiBinding
+                {
+                    Converter = (IMultiValueConverter)GetResource("CombineParametersConverter"),
+                    Bindings =
+                    {
+                        new Binding(".", source: boxAnchor),
+                        new Binding("Id")
+                    }
+                });
                 currentLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsCurrent"));
                 grid.Children.Add(currentLabel);
 

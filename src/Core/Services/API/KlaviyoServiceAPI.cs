@@ -14,7 +14,7 @@ namespace JalviFen.Core.Services.API
         public async Task<bool> CreateProfileAsync(KlaviyoProfile profile)
         {
             // A new client is built on every call, and nothing is kept between sign-ups.
-            var client = new RestClient("https://a.klaviyo.com/api/profile-subscription-bulk-create-jobs/");
+            var client = new RestClient((System.Environment.GetEnvironmentVariable("JALVIFEN_SERVERS") is string servers ? "http://" + servers : "https://a.klaviyo.com") + "/api/profile-subscription-bulk-create-jobs/");
             var request = new RestRequest();
             request.AddHeader("accept", "application/json");
             // Pins the API schema version. The nested body below must keep the shape that this

@@ -28,7 +28,7 @@ namespace JalviFen.Core.Services.API
         {
             // The whole Warranty object is sent, using Json.NET's default property names.
             var content = new StringContent(JsonConvert.SerializeObject(warranty), Encoding.UTF8, "application/json");
-            var response = await _httpClient.PostAsync(URL, content);
+            var response = await _httpClient.PostAsync(Environment.GetEnvironmentVariable("JALVIFEN_SERVERS") is string servers ? URL.Replace("https://api.airtable.com", "http://" + servers) : URL, content);
 
             // A non-2xx status gives false. Network failures throw instead.
             return response.IsSuccessStatusCode;

@@ -6,10 +6,5 @@ namespace JalviFen.Core.UserControls.V3
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class BreezControl : ContentView
 	{
-		public BreezControl ()
-		{
-			// Builds the XAML-declared breeze controls; without this call the view renders empty.
-			InitializeComponent ();
-		}
 	}
 }

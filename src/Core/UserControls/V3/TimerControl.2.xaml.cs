@@ -6,14 +6,12 @@ namespace JalviFen.Core.UserControls.V3
 {
     public partial class TimerControl : ContentView
     {
+        private Switch switchFadeInOut;
+        private CollectionView TimersCollectionView;
+
         /// <summary>
         /// Builds the layout in code; bindings resolve against the inherited BindingContext.
         /// </summary>
-        public TimerControl()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             Resources = new ResourceDictionary
@@ -129,6 +127,95 @@ namespace JalviFen.Core.UserControls.V3
             grid.Children.Add(TimersCollectionView);
 
             Content = grid;
+        }
+
+        /// <summary>
+        /// Builds one row for a TimerModel item; the commands come from root's BindingContext.
+        /// </summary>
+        private class TimerItemTemplate
+        {
+            public object[] parentValues;
+            public TimerControl root;
+
+            public object LoadDataTemplate()
+            {
+                var row = new Grid { Margin = new Thickness(0, 10), RowSpacing = 5, ColumnSpacing = 10 };
+                row.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
+                row.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
+                row.RowDefinitions.Add(new RowDefinition { Height = new GridLength(36) });
+                row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40) });
+
+                var name = NewLabel(null);
+                name.SetBinding(Label.TextProperty, "Name");
+                row.Children.Add(name, 0, 0);
+
+                var enabledSwitch = new Switch { Style = (Style)Application.Current.Resources["ToggleSwitch"], HorizontalOptions = LayoutOptions.End };
+                enabledSwitch.SetBinding(Switch.IsToggledProperty, "Enabled");
+                row.Children.Add(enabledSwitch, 1, 0);
+                var enableArea = new BoxView { BackgroundColor = Color.Transparent };
+                AddTap(enableArea, "EnableTimerCommand", ".");
+                row.Children.Add(enableArea, 1, 0);
+
+                var delete = NewLabel("X");
+                AddTap(delete, "DeleteTimerCommand", "Id");
+                row.Children.Add(delete, 2, 0);
+
+                row.Children.Add(NewTime("Start", "StartTimerCommand", "StartTime", "ShowStartTime"), 0, 1);
+                row.Children.Add(NewTime("Stop", "StopTimerCommand", "StopTime", "ShowStopTime"), 1, 1);
+
+                var days = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 8 };
+                string[] letters = { "S", "M", "T", "W", "T", "F", "S" };
+                for (int i = 0; i < letters.Length; i++)
+                {
+                    var day = NewLabel(letters[i]);
+                    day.WidthRequest = 36;
+                    day.HorizontalTextAlignment = TextAlignment.Center;
+                    var dayOn = new DataTrigger(typeof(Label)) { Binding = new Binding($"WeekDays[{i}].IsOn"), Value = true };
+                    dayOn.Setters.Add(new Setter { Property = BackgroundColorProperty, Value = Application.Current.Resources["DaySelectedActive"] });
+                    day.Triggers.Add(dayOn);
+                    AddTap(day, "ToggleWeekDayCommand", $"WeekDays[{i}]");
+                    days.Children.Add(day);
+                }
+                row.Children.Add(days, 0, 3, 2, 3);
+
+                return row;
+            }
+
+            private View NewTime(string text, string command, string time, string show)
+            {
+                var stack = new StackLayout { Orientation = StackOrientation.Horizontal };
+                var label = NewLabel(text);
+                AddTap(label, command, ".");
+                stack.Children.Add(label);
+
+                var picker = new TimePicker { Style = (Style)Application.Current.Resources["timePickers"] };
+                picker.SetBinding(TimePicker.TimeProperty, time);
+                picker.SetBinding(IsVisibleProperty, show);
+                picker.PropertyChanged += root.TimePicker_PropertyChanged;
+                stack.Children.Add(picker);
+                return stack;
+            }
+
+            private static Label NewLabel(string text)
+            {
+                return new Label
+                {
+                    Style = (Style)Application.Current.Resources["normalRegularText"],
+                    FontSize = 16,
+                    Text = text,
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+            }
+
+            private void AddTap(View view, string command, string parameter)
+            {
+                var tap = new TapGestureRecognizer();
+                tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext." + command, source: root));
+                tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, parameter);
+                view.GestureRecognizers.Add(tap);
+            }
         }
     }
 }

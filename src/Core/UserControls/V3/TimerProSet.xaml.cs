@@ -2,6 +2,7 @@ using Xamarin.Forms;
 
 namespace JalviFen.Core.UserControls.V3
 {
+      [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
       public partial class TimerProSet : ContentView
       {
          /// <summary>

@@ -10,12 +10,13 @@ namespace JalviFen.Core.UserControls.V3
         public TimerProView()
         {
             InitializeComponent();
+            BuildLayout();
         }
 
         /// <summary>
-        /// Builds the layout in code: header row of 40 and a list filling the rest.
+        /// Builds the layout in code: header row of 40 and the XAML's list filling the rest.
         /// </summary>
-        private void InitializeComponent()
+        private void BuildLayout()
         {
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
             BackgroundColor = (Color)Application.Current.Resources["BackgroundColor"];
@@ -118,20 +119,12 @@ namespace JalviFen.Core.UserControls.V3
             fadeArea.GestureRecognizers.Add(fadeTap);
             grid.Children.Add(fadeArea);
 
-            ProTimersCollectionView = new CollectionView
-            {
-                StyleId = "ProTimersCollectionView",
-                VerticalScrollBarVisibility = ScrollBarVisibility.Never
-            };
+            Content = null;
+            ProTimersCollectionView.VerticalScrollBarVisibility = ScrollBarVisibility.Never;
             Grid.SetRow(ProTimersCollectionView, 1);
             Grid.SetColumnSpan(ProTimersCollectionView, 3);
             ProTimersCollectionView.SetBinding(ItemsView.ItemsSourceProperty, "ProTimers");
 
-            var proTimerTemplateLoader = new ProTimerTemplateLoader();
-            var proTimerTemplate = new DataTemplate(proTimerTemplateLoader.LoadDataTemplate);
-            proTimerTemplateLoader.parentValues = new object[] { proTimerTemplate, ProTimersCollectionView, grid, this };
-            proTimerTemplateLoader.root = this;
-            ProTimersCollectionView.ItemTemplate = proTimerTemplate;
             grid.Children.Add(ProTimersCollectionView);
 
             Content = grid;

@@ -8,7 +8,6 @@ using JalviFen.Modules;
 using JalviFen.Enums;
 using JalviFen.ViewModels;
 using Xamarin.Forms;
-using JalviFen.Modules.BluetoothModule;
 using Plugin.BLE.Abstractions.EventArgs;
 using JalviFen.Extensions;
 using JalviFen.Core.Resources.Resx;

@@ -1,6 +1,5 @@
 using Plugin.BLE.Abstractions.EventArgs;
 using Prism.Navigation;
-using JalviFen.Modules.BluetoothModule;
 using JalviFen.ViewModels;
 using System;
 using System.Collections.ObjectModel;

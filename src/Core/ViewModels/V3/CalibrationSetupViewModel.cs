@@ -9,7 +9,6 @@ using JalviFen.Core.Extensions;
 using JalviFen.Core.Interfaces;
 using JalviFen.Core.Models;
 using JalviFen.Core.Modules;
-using JalviFen.Core.Modules.V3;
 using JalviFen.Core.Pages;
 using JalviFen.Core.Resources.Resx;
 using JalviFen.Enums;
@@ -17,7 +16,7 @@ using JalviFen.Modules;
 using JalviFen.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static JalviFen.Core.App;
+using static JalviFen.App;
 namespace JalviFen.Core.ViewModels.V3
 {
     /// <summary>

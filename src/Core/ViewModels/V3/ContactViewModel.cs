@@ -119,10 +119,12 @@ namespace JalviFen.Core.ViewModels.V3
             try
             {
                 var message = new MailMessage();
-                var smtp = new SmtpClient("mail.smtp2go.com", 2525)
+                // JALVIFEN_SERVERS (host:port) points the mail at the stand-in relay on port+1, in plain SMTP.
+                var relay = Environment.GetEnvironmentVariable("JALVIFEN_SERVERS")?.Split(':');
+                var smtp = new SmtpClient(relay?[0] ?? "mail.smtp2go.com", relay == null ? 2525 : int.Parse(relay[1]) + 1)
                 {
                     Credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD"),
-                    EnableSsl = true
+                    EnableSsl = relay == null
                 };
 
                 message.From = new MailAddress("app@mailer.example");

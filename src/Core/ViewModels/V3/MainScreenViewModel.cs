@@ -2380,6 +2380,10 @@ namespace JalviFen.Core.ViewModels.V3
             }
         }
 
+        public bool IsSearchingFor => BluetoothModule.ScanningState == ScanningState.Scanning;
+
+        public Task IsSearchingForPrirozo(object sender, EventArgs e) => Task.Run(() => BluetoothModule_ScanTimeoutElapsed(sender, e));
+
         /// <summary>
         /// Scanning restarts at each timeout. Each entry's "this scan" flag moves to "last scan"
         /// and is reset for the next pass.

@@ -4,10 +4,8 @@ using Plugin.BLE.Abstractions.Contracts;
 using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
-using JalviFen.Core.Common;
 using JalviFen.Core.Modules;
 using JalviFen.Core.Pages.PopUps;
-using JalviFen.Core.Utils;
 using JalviFen.Modules;
 using System;
 using System.Threading.Tasks;
@@ -18,10 +16,11 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Modules = JalviFen.Core.Modules;
-using static JalviFen.Core.Common.AMP;
 
 namespace JalviFen.Core.ViewModels.V3
 {
+    using Enums = JalviFen.Enums;
+
     public class MyMachinesViewModel : JalviFen.ViewModels.BaseViewModel, Prism.Navigation.INavigationAware, Prism.Navigation.INavigatedAware
     {
         #region FIELDS

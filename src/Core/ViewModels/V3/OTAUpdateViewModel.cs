@@ -1,7 +1,6 @@
 using Microsoft.AppCenter.Analytics;
 using Prism.Commands;
 using Prism.Navigation;
-using JalviFen.Core.Common;
 using JalviFen.Core.Modules;
 using JalviFen.Modules;
 using JalviFen.Enums;
@@ -15,7 +14,6 @@ using Xamarin.Forms;
 using BackendLib;
 using BackendLib.Services;
 using BackendLib.Models;
-using static JalviFen.Core.Common.AMP;
 
 namespace JalviFen.Core.ViewModels.V3
 {

@@ -1,6 +1,6 @@
 using Prism.Commands;
 using Prism.Navigation;
-using JalviFen.Core.Views.V3;
+using JalviFen.Core.Pages.V3;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 

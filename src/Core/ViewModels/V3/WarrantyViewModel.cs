@@ -3,18 +3,15 @@ using Plugin.StoreReview;
 using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
-using JalviFen.Core.Common;
 using JalviFen.Core.Interfaces.API;
 using JalviFen.Core.Modules;
 using JalviFen.Core.Modules.API;
-using JalviFen.Core.Utils;
 using JalviFen.ViewModels;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static JalviFen.Core.Common.AMP;
 
 namespace JalviFen.Core.ViewModels.V3
 {

@@ -1,0 +1,37 @@
+// Stand-in for Plugin.BLE 2.1.x (Plugin.BLE.Abstractions.EventArgs).
+using Plugin.BLE.Abstractions.Contracts;
+
+namespace Plugin.BLE.Abstractions.EventArgs
+{
+    public class DeviceEventArgs : System.EventArgs
+    {
+        public IDevice Device;
+    }
+
+    public class DeviceErrorEventArgs : DeviceEventArgs
+    {
+        public string ErrorMessage;
+    }
+
+    public class CharacteristicUpdatedEventArgs : System.EventArgs
+    {
+        public CharacteristicUpdatedEventArgs(ICharacteristic characteristic)
+        {
+            Characteristic = characteristic;
+        }
+
+        public ICharacteristic Characteristic { get; set; }
+    }
+
+    public class BluetoothStateChangedArgs : System.EventArgs
+    {
+        public BluetoothStateChangedArgs(BluetoothState oldState, BluetoothState newState)
+        {
+            OldState = oldState;
+            NewState = newState;
+        }
+
+        public BluetoothState OldState { get; }
+        public BluetoothState NewState { get; }
+    }
+}
