@@ -65,8 +65,11 @@ namespace JalviFen.Phone
 
         public void Invoke(Action work) => Invoke<object>(() => { work(); return null; });
 
-        /// <summary>Runs the work on the main thread and waits for it; what it throws is thrown here.</summary>
-        public T Invoke<T>(Func<T> work)
+        /// <summary>
+        /// Runs the work on the main thread and waits for it; what it throws is thrown here. A tick (a look at
+        /// the screen, say) does not count as the app's work.
+        /// </summary>
+        public T Invoke<T>(Func<T> work, bool tick = false)
         {
             if (IsCurrent)
             {
@@ -83,7 +86,7 @@ namespace JalviFen.Phone
                 {
                     done.SetException(e);
                 }
-            });
+            }, tick);
             return done.Task.GetAwaiter().GetResult();
         }
 

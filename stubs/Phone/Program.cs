@@ -89,7 +89,10 @@ namespace JalviFen.Phone
             var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             var command = words.Length > 0 ? words[0].ToLowerInvariant() : "";
             var rest = line.Length > command.Length ? line.Substring(command.Length).Trim() : "";
-            Console.WriteLine($"> {line}");
+            if (Console.IsInputRedirected)
+            {
+                Console.WriteLine($"> {line}");
+            }
             try
             {
                 switch (command)

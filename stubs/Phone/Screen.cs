@@ -144,7 +144,7 @@ namespace JalviFen.Phone
                     items = numbered;
                 }
                 return text.ToString();
-            });
+            }, true);
         }
 
         /// <summary>Waits until the screen shows the text; gives the screen, or throws with it at the deadline.</summary>
@@ -214,6 +214,10 @@ namespace JalviFen.Phone
         {
             Act(() =>
             {
+                if (asleep)
+                {
+                    return;
+                }
                 var prompt = TopPrompt();
                 if (prompt != null)
                 {
@@ -267,7 +271,7 @@ namespace JalviFen.Phone
 
         void GoToSleep()
         {
-            if (!asleep)
+            if (!asleep && app != null)
             {
                 asleep = true;
                 app.SendSleep();
@@ -317,6 +321,7 @@ namespace JalviFen.Phone
             public Element Element;
             public Action Tap;
             public Action Hold;
+            public object Parameter;
             public Prompt Prompt;
             public int Choice;
             public string Text;
@@ -327,6 +332,7 @@ namespace JalviFen.Phone
             public string Text;
             public Item Item;
             public bool Live;
+            public bool Blank;
 
             public Line(string text, Item item = null, bool live = true)
             {
@@ -352,11 +358,11 @@ namespace JalviFen.Phone
             var page = TopPage();
             var popups = PopupNavigation.Instance.PopupStack.Cast<Element>().Concat(ToolkitPopups()).ToList();
             var prompt = TopPrompt();
-            lines.Add(new Line($"== {Name(page)} =="));
+            lines.Add(new Line($"== {page.GetType().Name} =="));
             Visit(page, prompt == null && popups.Count == 0, lines);
             for (int i = 0; i < popups.Count; i++)
             {
-                lines.Add(new Line($"-- popup {Name(popups[i])} --"));
+                lines.Add(new Line($"-- popup {popups[i].GetType().Name} --"));
                 Visit(popups[i], prompt == null && i == popups.Count - 1, lines);
             }
             if (prompt != null)
@@ -369,11 +375,6 @@ namespace JalviFen.Phone
                 }
             }
             return lines;
-        }
-
-        static string Name(Element element)
-        {
-            return element.GetType().Name;
         }
 
         Page TopPage()
@@ -407,11 +408,15 @@ namespace JalviFen.Phone
                 }
                 if (text.Length > 0 || item != null)
                 {
-                    lines.Add(new Line(text.Length > 0 ? text : "(tap)", item, live));
+                    lines.Add(text.Length > 0 ? new Line(text, item, live) : Blank(item, live));
                 }
                 return;
             }
             var inner = new List<Line>();
+            if (element is Grid grid)
+            {
+                VisitGrid(grid, live, inner);
+            }
             foreach (var child in Children(element))
             {
                 Visit(child, live, inner);
@@ -424,11 +429,75 @@ namespace JalviFen.Phone
                 }
                 else
                 {
-                    lines.Add(new Line(inner.Count > 0 ? string.Join(" · ", inner.Select(l => l.Text)) : "(tap)", item, live));
+                    lines.Add(inner.Count > 0 ? new Line(Join(inner), item, live) : Blank(item, live));
                     return;
                 }
             }
             lines.AddRange(inner);
+        }
+
+        // A grid's cells row by row; a blank touch area laid over cells (a transparent box, say) takes their text.
+        void VisitGrid(Grid grid, bool live, List<Line> lines)
+        {
+            var children = grid.Children.OrderBy(Grid.GetRow).ThenBy(Grid.GetColumn).ToList();
+            var drawn = children.Select(child =>
+            {
+                var childLines = new List<Line>();
+                Visit(child, live, childLines);
+                return childLines;
+            }).ToList();
+            for (int i = 0; i < children.Count; i++)
+            {
+                if (drawn[i].Count != 1 || !drawn[i][0].Blank)
+                {
+                    continue;
+                }
+                var covered = Enumerable.Range(0, children.Count)
+                    .Where(j => j != i && Covers(children[i], children[j]) && drawn[j].Count > 0 && drawn[j].All(l => l.Item == null))
+                    .ToList();
+                if (covered.Count > 0)
+                {
+                    drawn[i][0].Text = Join(covered.SelectMany(j => drawn[j]));
+                    drawn[i][0].Blank = false;
+                    covered.ForEach(j => drawn[j].Clear());
+                    drawn[covered[0]] = drawn[i];
+                    drawn[i] = new List<Line>();
+                }
+            }
+            lines.AddRange(drawn.SelectMany(l => l));
+        }
+
+        // One line for an area's texts; a run of the same text (a level's bars, say) is counted.
+        static string Join(IEnumerable<Line> lines)
+        {
+            var parts = new List<(string Text, int Count)>();
+            foreach (var line in lines)
+            {
+                if (parts.Count > 0 && parts[parts.Count - 1].Text == line.Text)
+                {
+                    parts[parts.Count - 1] = (line.Text, parts[parts.Count - 1].Count + 1);
+                }
+                else
+                {
+                    parts.Add((line.Text, 1));
+                }
+            }
+            return string.Join(" · ", parts.Select(p => p.Count > 1 ? $"{p.Text} x{p.Count}" : p.Text));
+        }
+
+        // A touch area with nothing to show: what its touch sends, if anything.
+        static Line Blank(Item item, bool live)
+        {
+            var shown = item.Parameter is string || item.Parameter is Enum || item.Parameter?.GetType().IsPrimitive == true;
+            return new Line(shown ? $"(tap: {item.Parameter})" : "(tap)", item, live) { Blank = true };
+        }
+
+        // The cell starts in the area and ends within its rows.
+        static bool Covers(View area, View cell)
+        {
+            int row = Grid.GetRow(cell), column = Grid.GetColumn(cell);
+            return row >= Grid.GetRow(area) && row + Grid.GetRowSpan(cell) <= Grid.GetRow(area) + Grid.GetRowSpan(area)
+                && column >= Grid.GetColumn(area) && column < Grid.GetColumn(area) + Grid.GetColumnSpan(area);
         }
 
         // The element's own text, "" for a leaf that shows none; null for a container.
@@ -509,13 +578,16 @@ namespace JalviFen.Phone
         Item Touchable(Element element)
         {
             Action tap = null, hold = null;
+            object parameter = null;
             switch (element)
             {
                 case Button button:
                     tap = button.SendClicked;
+                    parameter = button.CommandParameter;
                     break;
                 case ImageButton imageButton:
                     tap = imageButton.SendClicked;
+                    parameter = imageButton.CommandParameter;
                     break;
                 case Switch toggle:
                     tap = () => ((IElementController)toggle).SetValueFromRenderer(Switch.IsToggledProperty, !toggle.IsToggled);
@@ -527,28 +599,27 @@ namespace JalviFen.Phone
             }
             if (element is View view)
             {
-                foreach (var tapped in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                var tapped = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                if (tap == null && tapped != null)
                 {
-                    tap = tap ?? (() => tapped.SendTapped(view));
+                    tap = () => tapped.SendTapped(view);
+                    parameter = tapped.CommandParameter;
                 }
-                var command = (ICommand)view.GetValue(TouchEffect.CommandProperty);
-                var longPress = (ICommand)view.GetValue(TouchEffect.LongPressCommandProperty);
-                if (command != null)
+                if (TouchEffect.GetCommand(view) != null)
                 {
-                    var parameter = view.GetValue(TouchEffect.CommandParameterProperty);
-                    tap = () => Execute(command, parameter);
+                    tap = () => Execute(TouchEffect.GetCommand(view), TouchEffect.GetCommandParameter(view));
+                    parameter = TouchEffect.GetCommandParameter(view);
                 }
-                if (longPress != null)
+                if (TouchEffect.GetLongPressCommand(view) != null)
                 {
-                    var parameter = view.GetValue(TouchEffect.LongPressCommandParameterProperty);
-                    hold = () => Execute(longPress, parameter);
+                    hold = () => Execute(TouchEffect.GetLongPressCommand(view), TouchEffect.GetLongPressCommandParameter(view));
                 }
-                else if (command != null || element is Button || element is ImageButton)
+                else if (TouchEffect.GetCommand(view) != null || element is Button || element is ImageButton)
                 {
                     hold = tap;
                 }
             }
-            return tap == null && hold == null ? null : new Item { Element = element, Tap = tap, Hold = hold };
+            return tap == null && hold == null ? null : new Item { Element = element, Tap = tap, Hold = hold, Parameter = parameter };
         }
 
         static void Execute(ICommand command, object parameter)
@@ -570,8 +641,8 @@ namespace JalviFen.Phone
                     return ItemViews(itemsView, itemsView.ItemsSource, itemsView.ItemTemplate, itemsView.EmptyView);
                 case ListView list:
                     return ItemViews(list, list.ItemsSource, list.ItemTemplate, null);
-                case Grid grid:
-                    return grid.Children.OrderBy(Grid.GetRow).ThenBy(Grid.GetColumn);
+                case Grid _:
+                    return Enumerable.Empty<Element>();
                 case Page _ when element is IPageContainer<Page> container:
                     return new[] { container.CurrentPage };
                 default:
