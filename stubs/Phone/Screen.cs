@@ -90,6 +90,19 @@ namespace JalviFen.Phone
                 return;
             }
             Sleep();
+            // What the app had open goes with it.
+            ui.Invoke(() =>
+            {
+                PopupNavigation.Instance.PopAllAsync();
+                foreach (var popup in ToolkitPopups())
+                {
+                    popup.Dismiss(null);
+                }
+            });
+            lock (prompts)
+            {
+                prompts.Clear();
+            }
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             ui.Stop();

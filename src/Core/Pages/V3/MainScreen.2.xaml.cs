@@ -32,10 +32,8 @@ namespace JalviFen.Core.Pages.V3
         {
             base.OnAppearing();
 
-            // The view model is reached through dynamic, so a missing IsSearchingFor or
-            // IsSearchingForPrirozo member only fails at runtime when the page appears. A search
-            // starts only when none is already running, so showing the page again does not start a
-            // second one.
+            // A search starts only when none is already running, so showing the page again does
+            // not start a second one.
             if (!((dynamic)this.BindingContext).IsSearchingFor)
                 await ((dynamic)this.BindingContext).IsSearchingForPrirozo(null, null);
         }

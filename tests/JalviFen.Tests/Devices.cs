@@ -1,0 +1,12 @@
+namespace JalviFen.Tests
+{
+    /// <summary>Simulated devices nearby, as lines of the phone's devices.json (stubs/Devices).</summary>
+    public static class Devices
+    {
+        public const string Original = "{ \"Id\": \"8b408a58-bcdf-4c3d-bbd4-405cab45a3f4\", \"Name\": \"Prirozo-A3F4\", \"Product\": \"Original\", \"Firmware\": \"V3\", \"NightLight\": true, \"Pairing\": true, \"Rssi\": -58 }";
+        public const string Pro = "{ \"Id\": \"4647dd20-0fe9-4824-a7b3-32e059127553\", \"Name\": \"Prirozo-Szpro-7553\", \"Product\": \"Pro\", \"Firmware\": \"V6\", \"NightLight\": true, \"Pairing\": true, \"Rssi\": -64 }";
+        public const string Breez = "{ \"Id\": \"fd0123e5-fc23-484a-944b-dc1ec8d49e7b\", \"Name\": \"Prirozo-Breez-9E7B\", \"Product\": \"Breez\", \"Firmware\": \"V6\", \"NightLight\": true, \"Pairing\": true, \"Rssi\": -71 }";
+        public const string Button = "{ \"Id\": \"af0db8ca-baf1-4c6d-a9e6-ddb8c2c89b11\", \"Name\": \"Prirozo-SnBtn-9B11\", \"Product\": \"Button\", \"Firmware\": \"V4\", \"NightLight\": false, \"Pairing\": false, \"Rssi\": -77 }";
+        public const string Moon = "{ \"Id\": \"03d8fdef-7981-4e7d-af1a-af3f0e3f5ddf\", \"Name\": \"Prirozo-Snzmn-5DDF\", \"Product\": \"Moon\", \"Firmware\": \"V2\", \"NightLight\": false, \"Pairing\": true, \"Rssi\": -83 }";
+    }
+}
