@@ -1,7 +1,5 @@
 // Stand-in for Prism (Prism.Forms, Prism.DryIoc.Forms): the application base that builds the container,
 // lets the platform and the app register their types, then starts the app, all inside the constructor.
-using System.Threading;
-using Prism.Common;
 using Prism.Ioc;
 using Prism.Navigation;
 using Xamarin.Forms;
@@ -40,26 +38,6 @@ namespace Prism
         protected abstract void RegisterTypes(IContainerRegistry containerRegistry);
 
         protected abstract void OnInitialized();
-
-        /// <summary>
-        /// Stand-in only: the phone's hardware back button. The top page handles it (Xamarin.Forms pops a modal
-        /// page by default, and ModalPopped runs the go-back callbacks); false when nothing handled it: the root.
-        /// </summary>
-        public static bool SendBackButton()
-        {
-            var page = PageUtilities.GetCurrentPage(Current?.MainPage);
-            // Xamarin.Forms' default handler needs a synchronization context to report a failed pop.
-            var context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(context ?? new SynchronizationContext());
-            try
-            {
-                return page != null && page.SendBackButtonPressed();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
-        }
     }
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.CommunityToolkit's Expander: the Header always shown, the Content below it while
-// IsExpanded. A tap on the header (TapHeader, stand-in only, is the same tap) toggles IsExpanded, then runs
+// IsExpanded. A tap on the header toggles IsExpanded, then runs
 // Command, then raises Tapped.
 using System;
 using System.Windows.Input;
@@ -83,7 +83,7 @@ namespace Xamarin.CommunityToolkit.UI.Views
             InvalidateLayout();
         }
 
-        public void TapHeader()
+        void TapHeader()
         {
             IsExpanded = !IsExpanded;
             if (Command?.CanExecute(CommandParameter) == true)
