@@ -1,5 +1,6 @@
 using Prism.Navigation;
 using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -24,6 +25,11 @@ namespace JalviFen.Core.Pages
             {
                 iOSOpenPermissions.IsVisible = false;
             }
+        }
+
+        private void BackClicked(object sender, EventArgs e)
+        {
+            PopupNavigation.Instance.PopAsync();
         }
 
         private void NeedSupportClicked(object sender, EventArgs e)
