@@ -73,6 +73,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             FirmwareUpdating = false;
             ScreenDisplayTimeout(false);
+            BluetoothModule.PrirozoConnectionLost -= BTModuleConnectionLost;
             BluetoothModule.OTAPacketIndexUpdate -= BTModuleOTAPacketRequest;
         }
 
