@@ -20,8 +20,8 @@ namespace JalviFen
         private bool _timerSet;
         private bool _startEnabled;
         private bool _stopEnabled;
-        private TimeSpan _startTime;
-        private TimeSpan _stopTime;
+        private TimeSpan _startTime = TimerModel.DefaultStartTime;
+        private TimeSpan _stopTime = TimerModel.DefaultStopTime;
         private int _volume;
         private int _onFanSpeed;
         private int _onTempThreshold;

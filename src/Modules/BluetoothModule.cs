@@ -1076,7 +1076,7 @@ namespace JalviFen.Modules
                         LastPoweredState = e.Characteristic.Value[10],
                         TimerOffHour = e.Characteristic.Value[4],
                         TimerOffMinute = e.Characteristic.Value[5],
-                        TimerOffSeconds = e.Characteristic.Value[6],
+                        TimerOffSeconds = BitConverter.ToInt32(e.Characteristic.Value, 6),
                         AutoTempEnabled = BitConverter.ToBoolean(e.Characteristic.Value, 11),
                         AutoTempThreshold = e.Characteristic.Value[12],
                     };
@@ -1284,6 +1284,11 @@ namespace JalviFen.Modules
             var coupledPrirozo = CoupledSnoozes.FirstOrDefault(s => s.Id == id);
             if (coupledPrirozo == null || string.IsNullOrWhiteSpace(newName)) return;
             coupledPrirozo.Name = newName;
+            // The saved last device keeps its own copy of the name; it is saved again with the new one.
+            if (id == LastConnectedPrirozo.Id)
+            {
+                LastConnectedPrirozo = coupledPrirozo;
+            }
             // A change is raised for both properties because the displayed name comes from the
             // coupled list and not from the device.
             RaisePropertyChanged(nameof(this.CurrentlyConnectedPrirozo));

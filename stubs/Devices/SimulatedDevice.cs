@@ -230,10 +230,10 @@ namespace JalviFen.Devices
             switch (command)
             {
                 case BluegigaCommand.MotorEnabled when moon && payload.Length >= 3:
-                    // The Moon's sound: enabled, tone, volume.
+                    // The Moon's sound: enabled, volume, tone.
                     kept.MotorEnabled = b != 0;
-                    kept.Tone = payload[1];
-                    kept.Volume = payload[2];
+                    kept.Volume = payload[1];
+                    kept.Tone = payload[2];
                     break;
                 case BluegigaCommand.MotorEnabled:
                     kept.MotorEnabled = b != 0;

@@ -2,6 +2,7 @@
 // and takes the user's touches as commands, one a line on standard input (piped input works the same).
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Threading;
 using JalviFen.Devices;
 using Plugin.BLE;
@@ -21,6 +22,8 @@ namespace JalviFen.Phone
 
     public static class Program
     {
+        static string RadioOff => Path.Combine(PhoneBridge.DataFolder, "bluetooth-off");
+
         const string Help = "commands: tap N, hold N, type N text, back, sleep, resume, bluetooth off|on, network off|on, away N, near N, wait text, quit";
 
         public static void Main()
@@ -47,6 +50,8 @@ namespace JalviFen.Phone
                 }
             }) { IsBackground = true }.Start();
 
+            // The phone's Bluetooth stays as the user left it when the app last ran.
+            CrossBluetoothLE.SetRadio(!File.Exists(RadioOff));
             screen.Start();
             screen.Settle();
             var shown = screen.Render();
@@ -132,7 +137,16 @@ namespace JalviFen.Phone
                         screen.Resume();
                         break;
                     case "bluetooth":
-                        screen.Act(() => CrossBluetoothLE.SetRadio(Switch(rest)));
+                        var on = Switch(rest);
+                        screen.Act(() => CrossBluetoothLE.SetRadio(on));
+                        if (on)
+                        {
+                            File.Delete(RadioOff);
+                        }
+                        else
+                        {
+                            File.WriteAllText(RadioOff, "");
+                        }
                         break;
                     case "network":
                         PhoneBridge.NetworkOn = Switch(rest);

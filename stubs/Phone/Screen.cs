@@ -26,6 +26,7 @@ namespace JalviFen.Phone
     {
         readonly List<Prompt> prompts = new List<Prompt>();
         readonly ConditionalWeakTable<Element, Dictionary<object, Element>> itemViews = new ConditionalWeakTable<Element, Dictionary<object, Element>>();
+        readonly ConditionalWeakTable<ItemsView, object> centred = new ConditionalWeakTable<ItemsView, object>();
         List<Item> items = new List<Item>();
         UiThread ui;
         Application app;
@@ -194,10 +195,18 @@ namespace JalviFen.Phone
             Touch(items.FirstOrDefault(i => i.Prompt != null && i.Text == choice) ?? throw new InvalidOperationException($"No dialog offers \"{choice}\"."), false);
         }
 
-        /// <summary>Types into an entry, editor or time picker (a time as HH:mm): focus, the text, focus leaves.</summary>
+        /// <summary>
+        /// Types into an entry, editor or time picker (a time as HH:mm): focus, the text, focus leaves. On a wheel,
+        /// scrolls the row that shows the text to its centre.
+        /// </summary>
         public void Type(int number, string text)
         {
             var item = Find(number);
+            if (item.Element is ItemsView wheel && IsWheel(wheel))
+            {
+                Act(() => Scroll(wheel, text));
+                return;
+            }
             if (!(item.Element is InputView || item.Element is TimePicker))
             {
                 throw new InvalidOperationException($"[{number}] takes no typing.");
@@ -407,17 +416,28 @@ namespace JalviFen.Phone
         // Each element in layout order; live: the layer the user can touch, numbered.
         void Visit(Element element, bool live, List<Line> lines)
         {
-            if (element is VisualElement visual && !visual.IsVisible)
+            if (element is VisualElement visual && (!visual.IsVisible || visual.HeightRequest == 0))
             {
+                return;
+            }
+            if (element is ItemsView wheel && IsWheel(wheel))
+            {
+                var shown = centred.TryGetValue(wheel, out var row) ? RowText(wheel, row) : "(not scrolled)";
+                lines.Add(new Line($"wheel: {shown}", new Item { Element = wheel }, live));
                 return;
             }
             var item = Touchable(element);
             var text = Describe(element);
+            var lit = Highlighted(element);
             if (text != null)
             {
                 if (item != null && element is VisualElement v && !v.IsEnabled)
                 {
                     text += " (disabled)";
+                }
+                if (lit && text.Length > 0)
+                {
+                    text += " (on)";
                 }
                 if (text.Length > 0 || item != null)
                 {
@@ -433,6 +453,10 @@ namespace JalviFen.Phone
             foreach (var child in Children(element))
             {
                 Visit(child, live, inner);
+            }
+            if (lit && inner.Count == 1)
+            {
+                inner[0].Text += " (on)";
             }
             if (item != null)
             {
@@ -461,12 +485,18 @@ namespace JalviFen.Phone
             }).ToList();
             for (int i = 0; i < children.Count; i++)
             {
+                if (children[i] is ItemsView wheel && IsWheel(wheel))
+                {
+                    // The wheel shows its centre; the scroll views under it only mirror its offset.
+                    Enumerable.Range(0, i).Where(j => children[j] is ScrollView && Covers(wheel, children[j])).ToList().ForEach(j => drawn[j].Clear());
+                }
                 if (drawn[i].Count != 1 || !drawn[i][0].Blank)
                 {
                     continue;
                 }
+                // A switch under the area takes no touch of its own: the area's does.
                 var covered = Enumerable.Range(0, children.Count)
-                    .Where(j => j != i && Covers(children[i], children[j]) && drawn[j].Count > 0 && drawn[j].All(l => l.Item == null))
+                    .Where(j => j != i && Covers(children[i], children[j]) && drawn[j].Count > 0 && drawn[j].All(l => l.Item == null || (j < i && l.Item.Element is Switch)))
                     .ToList();
                 if (covered.Count > 0)
                 {
@@ -505,12 +535,45 @@ namespace JalviFen.Phone
             return new Line(shown ? $"(tap: {item.Parameter})" : "(tap)", item, live) { Blank = true };
         }
 
-        // The cell starts in the area and ends within its rows.
+        // The cell starts in the area (or, aligned to its end, ends in it) and ends within its rows.
         static bool Covers(View area, View cell)
         {
-            int row = Grid.GetRow(cell), column = Grid.GetColumn(cell);
+            int row = Grid.GetRow(cell), column = Grid.GetColumn(cell), last = column + Grid.GetColumnSpan(cell) - 1;
+            bool InArea(int c) => c >= Grid.GetColumn(area) && c < Grid.GetColumn(area) + Grid.GetColumnSpan(area);
             return row >= Grid.GetRow(area) && row + Grid.GetRowSpan(cell) <= Grid.GetRow(area) + Grid.GetRowSpan(area)
-                && column >= Grid.GetColumn(area) && column < Grid.GetColumn(area) + Grid.GetColumnSpan(area);
+                && (InArea(column) || (cell.HorizontalOptions.Alignment == LayoutAlignment.End && InArea(last)));
+        }
+
+        // A background a trigger sets (a chosen day, say) shows the view, if it shows one text, as on.
+        static bool Highlighted(Element element)
+        {
+            return element is VisualElement view && view.Triggers.OfType<DataTrigger>().SelectMany(t => t.Setters)
+                .Any(s => s.Property == VisualElement.BackgroundColorProperty && Equals(s.Value, view.BackgroundColor));
+        }
+
+        // A list that snaps row by row is a picker wheel: it shows the row at its centre.
+        static bool IsWheel(ItemsView view)
+        {
+            return view is StructuredItemsView list && list.ItemsLayout is LinearItemsLayout layout && layout.SnapPointsType == SnapPointsType.Mandatory;
+        }
+
+        string RowText(ItemsView wheel, object row)
+        {
+            return ItemView(wheel, wheel.ItemTemplate, row) is Label label ? Readable(label.Text) : row.ToString();
+        }
+
+        // As the renderer does when the user scrolls: the row that shows the text stops at the centre.
+        void Scroll(ItemsView wheel, string text)
+        {
+            var rows = wheel.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            var index = rows.FindIndex(r => RowText(wheel, r) == text);
+            if (index < 0)
+            {
+                throw new InvalidOperationException($"The wheel has no row \"{text}\".");
+            }
+            var offset = rows.Take(index).Sum(r => Math.Max(0, (ItemView(wheel, wheel.ItemTemplate, r) as VisualElement)?.HeightRequest ?? 0));
+            centred.AddOrUpdate(wheel, rows[index]);
+            wheel.SendScrolled(new ItemsViewScrolledEventArgs { VerticalOffset = offset, VerticalDelta = offset, CenterItemIndex = index, FirstVisibleItemIndex = index, LastVisibleItemIndex = index });
         }
 
         // The element's own text, "" for a leaf that shows none; null for a container.
@@ -519,7 +582,7 @@ namespace JalviFen.Phone
             switch (element)
             {
                 case Label label:
-                    return Readable(label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text);
+                    return label.TextColor.A == 0 ? "" : Readable(label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text);
                 case Button button:
                     return !string.IsNullOrEmpty(button.Text) ? Readable(button.Text) : Picture(button.ImageSource);
                 case ImageButton imageButton:
@@ -536,6 +599,9 @@ namespace JalviFen.Phone
                     return Field("time", DateTime.Today.Add(picker.Time).ToString(string.IsNullOrEmpty(picker.Format) ? "t" : picker.Format), null, picker);
                 case ActivityIndicator indicator:
                     return indicator.IsRunning ? "(busy)" : "";
+                case BoxView bar when bar.Color != Color.Default && bar.WidthRequest > 0 && bar.HeightRequest > 0:
+                    // A small coloured shape (a signal bar, say): lit, or faded.
+                    return bar.Opacity < 0.5 ? "▯" : "▮";
                 case BoxView _:
                 case ProgressBar _:
                     return "";

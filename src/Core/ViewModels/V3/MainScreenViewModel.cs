@@ -425,7 +425,7 @@ namespace JalviFen.Core.ViewModels.V3
                     // true skips its own saves because both saves follow below.
                     weekday.IsOn = weekday.IsSelected = !weekday.IsOn;
 
-                    Task.Run(async () => await ToggleWeekDay(weekday, true));
+                    _ = ToggleWeekDay(weekday, true);
                 }
             }
 
@@ -775,7 +775,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             FadeInEnabled = responseFrame.FadeOnEnabled;
             FadeInValue = (int)responseFrame.FadeOnTime;
-            FadeOutEnabled = responseFrame.FadeOnEnabled;
+            FadeOutEnabled = responseFrame.FadeOffEnabled;
             FadeOutValue = (int)responseFrame.FadeOffTime;
             IsFadeOn = FadeInEnabled || FadeOutEnabled;
 
@@ -1550,6 +1550,7 @@ namespace JalviFen.Core.ViewModels.V3
             BluetoothModule.PrirozoDiscovered += BluetoothModule_PrirozoDiscovered;
 
             BluetoothModule.ScanTimeoutElapsed += BluetoothModule_ScanTimeoutElapsed;
+            BluetoothModule.PrirozoConnectionLost += BluetoothModule_ConnectionLost;
             if (IsOriginal)
             {
                 // Original V5/V7 attaches this handler a second time below, so it runs twice per
@@ -1616,11 +1617,11 @@ namespace JalviFen.Core.ViewModels.V3
                 BluetoothModule.OtherSettingsUpdate += BluetoothModule_OtherSettingsUpdate;
                 BluetoothModule.TemperatureUpdate += BluetoothModule_Temperature;
 
+                UseCelciusTemperature = SettingsModule.TemperatureCelcius;
+
                 BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.RequestOtherSettings);
                 BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.FadeRequest);
                 BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.ScheduleRequest);
-
-                UseCelciusTemperature = SettingsModule.TemperatureCelcius;
             }
 
             else if (IsMoon)
@@ -1672,6 +1673,7 @@ namespace JalviFen.Core.ViewModels.V3
             }
             BluetoothModule.PrirozoDiscovered -= BluetoothModule_PrirozoDiscovered;
             BluetoothModule.ScanTimeoutElapsed -= BluetoothModule_ScanTimeoutElapsed;
+            BluetoothModule.PrirozoConnectionLost -= BluetoothModule_ConnectionLost;
 
             BluetoothModule.PrirozoTimerProOnScheduleUpdate -= BluetoothModule_PrirozoProTimerScheduleUpdate;
             BluetoothModule.PrirozoTimerProOffScheduleUpdate -= BluetoothModule_PrirozoProTimerScheduleUpdate;
@@ -2126,7 +2128,7 @@ namespace JalviFen.Core.ViewModels.V3
                     }
                     if (ProTimer.StopEnabled && !ProTimer.StartEnabled)
                     {
-                        ProTimer.DisplayTime = new DateTime(ProTimer.StopTime.Ticks).ToString("h: mm tt") + " (Stop)";
+                        ProTimer.DisplayTime = new DateTime(ProTimer.StopTime.Ticks).ToString("h:mm tt") + " (Stop)";
 
                     }
                     ProTimers.Add(ProTimer);
@@ -2214,8 +2216,8 @@ namespace JalviFen.Core.ViewModels.V3
                 }
 
                 CountdownDisplay = timeString + timeString2;
-                IsStopTimerActive = (e.StatusUpdate.TimeRemaining != 0);
             }
+            IsStopTimerActive = (e.StatusUpdate.TimeRemaining != 0);
         }
 
 
@@ -2358,8 +2360,8 @@ namespace JalviFen.Core.ViewModels.V3
                     }
 
                     CountdownDisplay = timeString + timeString2;
-                    IsStopTimerActive = (responseFrame.TimerOffSeconds > 0);
                 }
+                IsStopTimerActive = (responseFrame.TimerOffSeconds > 0);
             }
 
 
@@ -3338,7 +3340,7 @@ namespace JalviFen.Core.ViewModels.V3
             }
             if (ProTimer.StopEnabled && !ProTimer.StartEnabled)
             {
-                ProTimer.DisplayTime = new DateTime(ProTimer.StopTime.Ticks).ToString("h: mm tt") + " (Stop)";
+                ProTimer.DisplayTime = new DateTime(ProTimer.StopTime.Ticks).ToString("h:mm tt") + " (Stop)";
 
             }
 
@@ -4288,7 +4290,7 @@ namespace JalviFen.Core.ViewModels.V3
         private void MoonChangeSound(object obj)
         {
 
-            BluetoothModule.WriteMoonSoundCommand(BluegigaCommand.MotorEnabled, true, (uint)obj, MoonVolume);
+            BluetoothModule.WriteMoonSoundCommand(BluegigaCommand.MotorEnabled, true, MoonVolume, Convert.ToUInt32(obj));
 
         }
 
@@ -4299,7 +4301,7 @@ namespace JalviFen.Core.ViewModels.V3
             // Moon volume is limited to the range 1–30.
             if (MoonVolume < 30)
             {
-                BluetoothModule.WriteMoonSoundCommand(BluegigaCommand.MotorEnabled, true, MoonTone, MoonVolume++);
+                BluetoothModule.WriteMoonSoundCommand(BluegigaCommand.MotorEnabled, true, MoonVolume + 1, MoonTone);
             }
         }
 
@@ -4309,7 +4311,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             if (MoonVolume > 1)
             {
-                BluetoothModule.WriteMoonSoundCommand(BluegigaCommand.MotorEnabled, true, MoonTone, MoonVolume--);
+                BluetoothModule.WriteMoonSoundCommand(BluegigaCommand.MotorEnabled, true, MoonVolume - 1, MoonTone);
             }
         }
         #endregion

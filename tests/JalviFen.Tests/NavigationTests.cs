@@ -1,0 +1,42 @@
+using System.Threading;
+using Xunit;
+
+namespace JalviFen.Tests
+{
+    /// <summary>Pushing, going back and resetting the pages, with the view models' callbacks, on the phone stand-in.</summary>
+    public class NavigationTests
+    {
+        [Fact]
+        public void BackRevealsThePageBelowWhichTakesUpItsWorkAgain()
+        {
+            using var phone = new PhoneRun(Devices.Original);
+            StartTests.Pair(phone);
+            ConnectionTests.LoseDevice(phone);
+            phone.Tap("Cancel_Button");
+            phone.WaitFor("== MyMachines");
+            phone.Send("near 1");
+            phone.Send("back");
+            phone.WaitFor("Bedroom · {f078}");
+            phone.Send("back");
+            phone.WaitFor("home screen");
+        }
+
+        [Fact]
+        public void ResetDropsThePagesBelowWithTheirBluetoothWork()
+        {
+            using var phone = new PhoneRun(Devices.Original);
+            phone.Send("away 1");
+            phone.Tap("Get Started");
+            phone.Tap("can't find");
+            phone.Tap("Back");
+            phone.WaitFor("== MyMachines");
+            phone.Send("near 1");
+            // Time for a dropped AddDevice, were it still listening, to pair the device and show it.
+            Thread.Sleep(2000);
+            phone.Send("back");
+            phone.WaitFor("home screen");
+            phone.Send("resume");
+            phone.WaitFor("== StartScreen");
+        }
+    }
+}
