@@ -153,9 +153,9 @@ namespace JalviFen.Modules
 
             try
             {
-                // If the saved JSON fails to parse, the empty placeholder is used instead. A null
-                // result, for example when nothing was saved, leaves LastConnectedPrirozo null,
-                // and ConnectToKnownDeviceAsync then returns false.
+                // If the saved JSON fails to parse, or nothing was saved, the empty placeholder is
+                // used instead. A saved "null" leaves LastConnectedPrirozo null, and
+                // ConnectToKnownDeviceAsync then returns false.
                 CoupledPrirozo coupledPrirozo = JsonConvert.DeserializeObject<CoupledPrirozo>(SettingsModule.LastConnectedDevice);
                 if (!(coupledPrirozo is null))
                 {
