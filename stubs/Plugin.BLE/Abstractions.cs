@@ -24,12 +24,7 @@ namespace Plugin.BLE.Abstractions
     {
         public ConnectParameters(bool autoConnect = false, bool forceBleTransport = false)
         {
-            AutoConnect = autoConnect;
-            ForceBleTransport = forceBleTransport;
         }
-
-        public bool AutoConnect { get; }
-        public bool ForceBleTransport { get; }
     }
 
     public enum ConnectionInterval

@@ -113,15 +113,15 @@ namespace Plugin.BLE
 
         public Task ConnectToDeviceAsync(IDevice device, ConnectParameters connectParameters = default, CancellationToken cancellationToken = default)
         {
-            return ConnectAsync(device.Id, device.Name, cancellationToken);
+            return ConnectAsync(device.Id, cancellationToken);
         }
 
         public async Task<IDevice> ConnectToKnownDeviceAsync(Guid deviceGuid, ConnectParameters connectParameters = default, CancellationToken cancellationToken = default)
         {
-            return await ConnectAsync(deviceGuid, null, cancellationToken).ConfigureAwait(false);
+            return await ConnectAsync(deviceGuid, cancellationToken).ConfigureAwait(false);
         }
 
-        async Task<Device> ConnectAsync(Guid id, string name, CancellationToken cancellationToken)
+        async Task<Device> ConnectAsync(Guid id, CancellationToken cancellationToken)
         {
             for (int waited = 0; ; waited += LinkDelay)
             {
@@ -133,7 +133,7 @@ namespace Plugin.BLE
                 }
                 if (waited >= ConnectTimeout)
                 {
-                    throw new DeviceConnectionException(id, name, "Device not reachable");
+                    throw new DeviceConnectionException("Device not reachable");
                 }
             }
         }

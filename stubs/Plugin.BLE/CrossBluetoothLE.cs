@@ -41,13 +41,12 @@ namespace Plugin.BLE
 
         internal void SetState(BluetoothState state)
         {
-            var old = State;
-            if (old == state)
+            if (State == state)
             {
                 return;
             }
             State = state;
-            Air.Raise(() => StateChanged?.Invoke(this, new BluetoothStateChangedArgs(old, state)));
+            Air.Raise(() => StateChanged?.Invoke(this, new BluetoothStateChangedArgs(state)));
             if (IsOn)
             {
                 Air.AdvertiseAll();
