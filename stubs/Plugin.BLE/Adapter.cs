@@ -40,7 +40,7 @@ namespace Plugin.BLE
         public event EventHandler ScanTimeoutElapsed;
 
         public bool IsScanning { get; private set; }
-        public int ScanTimeout { get; set; } = 10000;
+        public int ScanTimeout { get; } = 10000;
         public ScanMode ScanMode { get; set; }
 
         public IReadOnlyList<IDevice> ConnectedDevices
@@ -181,7 +181,7 @@ namespace Plugin.BLE
                 return;
             }
             peripheral.OnDisconnected();
-            Raise(() => DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = device, ErrorMessage = reason }));
+            Raise(() => DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = device }));
             Advertise(peripheral);
         }
 

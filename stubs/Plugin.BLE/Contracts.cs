@@ -45,7 +45,7 @@ namespace Plugin.BLE.Abstractions.Contracts
 
         bool IsScanning { get; }
         /// <summary>Milliseconds a scan runs before ScanTimeoutElapsed (10000 by default).</summary>
-        int ScanTimeout { get; set; }
+        int ScanTimeout { get; }
         ScanMode ScanMode { get; set; }
         IReadOnlyList<IDevice> ConnectedDevices { get; }
 

@@ -10,7 +10,6 @@ namespace Plugin.BLE.Abstractions.EventArgs
 
     public class DeviceErrorEventArgs : DeviceEventArgs
     {
-        public string ErrorMessage;
     }
 
     public class CharacteristicUpdatedEventArgs : System.EventArgs

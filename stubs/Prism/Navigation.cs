@@ -21,9 +21,6 @@ namespace Prism.Navigation
 
     public interface INavigationResult
     {
-        bool Success { get; }
-
-        Exception Exception { get; }
     }
 
     public interface INavigatedAware
@@ -56,15 +53,6 @@ namespace Prism.Navigation
 
     internal class NavigationResult : INavigationResult
     {
-        public NavigationResult(Exception exception = null, bool success = true)
-        {
-            Exception = exception;
-            Success = success && exception == null;
-        }
-
-        public bool Success { get; }
-
-        public Exception Exception { get; }
     }
 
     internal class PageNavigationService : INavigationService
@@ -126,7 +114,7 @@ namespace Prism.Navigation
             catch (Exception e)
             {
                 Console.Error.WriteLine($"Navigation to '{name}' failed: {e}");
-                return new NavigationResult(e);
+                return new NavigationResult();
             }
         }
 
@@ -140,7 +128,7 @@ namespace Prism.Navigation
                 var navigation = Application.Current.MainPage.Navigation;
                 if (_page == null || navigation.ModalStack.LastOrDefault() != _page)
                 {
-                    return new NavigationResult(success: false);
+                    return new NavigationResult();
                 }
                 await navigation.PopModalAsync();
                 return new NavigationResult();
@@ -148,7 +136,7 @@ namespace Prism.Navigation
             catch (Exception e)
             {
                 Console.Error.WriteLine($"Going back from {_page?.GetType().Name} failed: {e}");
-                return new NavigationResult(e);
+                return new NavigationResult();
             }
         }
 

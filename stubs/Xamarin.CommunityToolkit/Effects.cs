@@ -21,19 +21,11 @@ namespace Xamarin.CommunityToolkit.Effects
 
         public static ICommand GetCommand(BindableObject view) => (ICommand)view.GetValue(CommandProperty);
 
-        public static void SetCommand(BindableObject view, ICommand value) => view.SetValue(CommandProperty, value);
-
         public static object GetCommandParameter(BindableObject view) => view.GetValue(CommandParameterProperty);
-
-        public static void SetCommandParameter(BindableObject view, object value) => view.SetValue(CommandParameterProperty, value);
 
         public static ICommand GetLongPressCommand(BindableObject view) => (ICommand)view.GetValue(LongPressCommandProperty);
 
-        public static void SetLongPressCommand(BindableObject view, ICommand value) => view.SetValue(LongPressCommandProperty, value);
-
         public static object GetLongPressCommandParameter(BindableObject view) => view.GetValue(LongPressCommandParameterProperty);
-
-        public static void SetLongPressCommandParameter(BindableObject view, object value) => view.SetValue(LongPressCommandParameterProperty, value);
     }
 
     public static class IconTintColorEffect
@@ -42,8 +34,6 @@ namespace Xamarin.CommunityToolkit.Effects
             BindableProperty.CreateAttached("TintColor", typeof(Color), typeof(IconTintColorEffect), Color.Default);
 
         public static Color GetTintColor(BindableObject view) => (Color)view.GetValue(TintColorProperty);
-
-        public static void SetTintColor(BindableObject view, Color value) => view.SetValue(TintColorProperty, value);
     }
 
     public static class ShadowEffect
@@ -56,11 +46,7 @@ namespace Xamarin.CommunityToolkit.Effects
 
         public static Color GetColor(BindableObject view) => (Color)view.GetValue(ColorProperty);
 
-        public static void SetColor(BindableObject view, Color value) => view.SetValue(ColorProperty, value);
-
         public static double GetRadius(BindableObject view) => (double)view.GetValue(RadiusProperty);
-
-        public static void SetRadius(BindableObject view, double value) => view.SetValue(RadiusProperty, value);
     }
 
     public enum StatusBarStyle
@@ -80,11 +66,7 @@ namespace Xamarin.CommunityToolkit.Effects
 
         public static Color GetColor(BindableObject page) => (Color)page.GetValue(ColorProperty);
 
-        public static void SetColor(BindableObject page, Color value) => page.SetValue(ColorProperty, value);
-
         public static StatusBarStyle GetStyle(BindableObject page) => (StatusBarStyle)page.GetValue(StyleProperty);
-
-        public static void SetStyle(BindableObject page, StatusBarStyle value) => page.SetValue(StyleProperty, value);
     }
 }
 
@@ -96,7 +78,5 @@ namespace Xamarin.CommunityToolkit.PlatformConfiguration.AndroidSpecific
             BindableProperty.CreateAttached("Color", typeof(Color), typeof(NavigationBarEffect), Color.Default);
 
         public static Color GetColor(BindableObject page) => (Color)page.GetValue(ColorProperty);
-
-        public static void SetColor(BindableObject page, Color value) => page.SetValue(ColorProperty, value);
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.CommunityToolkit's Expander: the Header always shown, the Content below it while
 // IsExpanded. A tap on the header toggles IsExpanded, then runs
-// Command, then raises Tapped.
+// Command.
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -25,9 +25,6 @@ namespace Xamarin.CommunityToolkit.UI.Views
         public static readonly BindableProperty CommandProperty =
             BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Expander), null);
 
-        public static readonly BindableProperty CommandParameterProperty =
-            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Expander), null);
-
         public static readonly BindableProperty ForceUpdateSizeCommandProperty =
             BindableProperty.Create(nameof(ForceUpdateSizeCommand), typeof(ICommand), typeof(Expander), null, BindingMode.OneWayToSource,
                 defaultValueCreator: bindable => new Command(((Expander)bindable).ForceUpdateSize));
@@ -39,8 +36,6 @@ namespace Xamarin.CommunityToolkit.UI.Views
             Spacing = 0;
             headerTap.Tapped += (sender, e) => TapHeader();
         }
-
-        public event EventHandler Tapped;
 
         public View Header
         {
@@ -66,12 +61,6 @@ namespace Xamarin.CommunityToolkit.UI.Views
             set => SetValue(CommandProperty, value);
         }
 
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
-        }
-
         public ICommand ForceUpdateSizeCommand
         {
             get => (ICommand)GetValue(ForceUpdateSizeCommandProperty);
@@ -86,11 +75,10 @@ namespace Xamarin.CommunityToolkit.UI.Views
         void TapHeader()
         {
             IsExpanded = !IsExpanded;
-            if (Command?.CanExecute(CommandParameter) == true)
+            if (Command?.CanExecute(null) == true)
             {
-                Command.Execute(CommandParameter);
+                Command.Execute(null);
             }
-            Tapped?.Invoke(this, EventArgs.Empty);
         }
 
         void OnHeaderChanged(View oldHeader, View newHeader)

@@ -31,32 +31,10 @@ namespace Xamarin.Essentials
         /// <summary>
         /// Asks the user: the text, then the numbered choices; gives the index chosen.
         /// </summary>
-        public static Func<string, string[], Task<int>> Ask { get; set; } = AskOnConsole;
+        public static Func<string, string[], Task<int>> Ask { get; set; }
 
         public static Action<string> Show { get; set; } = Console.WriteLine;
 
         public static bool NetworkOn { get; set; } = true;
-
-        // Reads the choice's number from standard input; at its end the last choice is taken.
-        static Task<int> AskOnConsole(string text, string[] choices)
-        {
-            Show(text);
-            for (int i = 0; i < choices.Length; i++)
-            {
-                Show($"  {i + 1}. {choices[i]}");
-            }
-            while (true)
-            {
-                var line = Console.ReadLine();
-                if (line == null)
-                {
-                    return Task.FromResult(choices.Length - 1);
-                }
-                if (int.TryParse(line.Trim(), out var number) && number >= 1 && number <= choices.Length)
-                {
-                    return Task.FromResult(number - 1);
-                }
-            }
-        }
     }
 }

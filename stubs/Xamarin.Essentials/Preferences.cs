@@ -9,19 +9,11 @@ namespace Xamarin.Essentials
     {
         static readonly KeptValues kept = new KeptValues("preferences.json");
 
-        public static bool ContainsKey(string key) => kept.TryGet(key, out _);
-
-        public static void Remove(string key) => kept.Remove(key);
-
         public static string Get(string key, string defaultValue) => kept.TryGet(key, out var value) ? value : defaultValue;
 
         public static bool Get(string key, bool defaultValue) => GetValue(key, defaultValue);
 
         public static int Get(string key, int defaultValue) => GetValue(key, defaultValue);
-
-        public static long Get(string key, long defaultValue) => GetValue(key, defaultValue);
-
-        public static double Get(string key, double defaultValue) => GetValue(key, defaultValue);
 
         /// <summary>
         /// A null value removes the key, as on the phone.
@@ -41,10 +33,6 @@ namespace Xamarin.Essentials
         public static void Set(string key, bool value) => SetValue(key, value);
 
         public static void Set(string key, int value) => SetValue(key, value);
-
-        public static void Set(string key, long value) => SetValue(key, value);
-
-        public static void Set(string key, double value) => SetValue(key, value);
 
         static T GetValue<T>(string key, T defaultValue)
         {

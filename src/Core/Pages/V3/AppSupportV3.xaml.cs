@@ -1,5 +1,4 @@
 using Microsoft.AppCenter.Analytics;
-using Xamarin.CommunityToolkit.Animations;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using Prism.Events;
 using JalviFen.Extensions;
 using Xamarin.Forms;
 
