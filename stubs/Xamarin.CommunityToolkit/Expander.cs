@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.CommunityToolkit's Expander: the Header always shown, the Content below it while
-// IsExpanded. A tap on the header toggles IsExpanded, then runs
-// Command.
+// IsExpanded. A tap on the header toggles IsExpanded, then runs Command.
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;
