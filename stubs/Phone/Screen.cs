@@ -30,10 +30,8 @@ namespace JalviFen.Phone
         List<Item> items = new List<Item>();
         UiThread ui;
         Application app;
+        Page onTop;
         bool asleep;
-
-        /// <summary>The lines the phone showed outside the app (what Launcher or Email opened).</summary>
-        public List<string> Shown { get; } = new List<string>();
 
         /// <summary>What the app threw and nothing caught (on a phone, a crash).</summary>
         public List<Exception> Errors { get; } = new List<Exception>();
@@ -43,8 +41,6 @@ namespace JalviFen.Phone
 
         /// <summary>Called when the app asks to quit.</summary>
         public event Action Quit;
-
-        public bool IsAsleep => asleep;
 
         /// <summary>
         /// Turns the phone on and starts the app as a phone's head does: platform, toolkit, services, the devices
@@ -668,6 +664,10 @@ namespace JalviFen.Phone
                     tap = imageButton.SendClicked;
                     parameter = imageButton.CommandParameter;
                     break;
+                case SwipeItemView swipeItem:
+                    tap = swipeItem.OnInvoked;
+                    parameter = swipeItem.CommandParameter;
+                    break;
                 case Switch toggle:
                     tap = () => ((IElementController)toggle).SetValueFromRenderer(Switch.IsToggledProperty, !toggle.IsToggled);
                     break;
@@ -722,6 +722,9 @@ namespace JalviFen.Phone
                     return ItemViews(list, list.ItemsSource, list.ItemTemplate, null);
                 case Grid _:
                     return Enumerable.Empty<Element>();
+                case SwipeView swipe:
+                    // The swipe items show beside the content, each taking a tap.
+                    return new Element[] { swipe.Content }.Concat(swipe.RightItems.Cast<Element>());
                 case Page _ when element is IPageContainer<Page> container:
                     return new[] { container.CurrentPage };
                 default:
@@ -772,7 +775,8 @@ namespace JalviFen.Phone
             return PopupHost.Shown;
         }
 
-        // Each page shown gets a platform, so its alerts reach the screen.
+        // Each page shown gets a platform, so its alerts reach the screen; as the page on top changes, the old one
+        // disappears and the new one appears.
         void ShowPages()
         {
             if (app?.MainPage == null)
@@ -785,6 +789,13 @@ namespace JalviFen.Phone
                 {
                     shown.IsPlatformEnabled = true;
                 }
+            }
+            var top = TopPage();
+            if (top != onTop)
+            {
+                onTop?.SendDisappearing();
+                onTop = top;
+                top.SendAppearing();
             }
         }
 
@@ -857,14 +868,7 @@ namespace JalviFen.Phone
             return answer.Task;
         }
 
-        void Show(string line)
-        {
-            lock (Shown)
-            {
-                Shown.Add(line);
-            }
-            Print?.Invoke(line);
-        }
+        void Show(string line) => Print?.Invoke(line);
 
         #endregion
     }

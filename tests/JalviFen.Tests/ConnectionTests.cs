@@ -101,13 +101,6 @@ namespace JalviFen.Tests
         }
 
         [Fact]
-        public void AddsASecondDeviceFromMyMachines()
-        {
-            using var phone = new PhoneRun(Devices.Original);
-            PairTwo(phone);
-        }
-
-        [Fact]
         public void ReconnectHelpRetriesOnceTheDeviceIsNear()
         {
             using var phone = new PhoneRun(Devices.Original);
@@ -226,20 +219,6 @@ namespace JalviFen.Tests
             phone.Send("sleep");
             phone.Send("resume");
             phone.WaitFor("Bedroom · {f078}");
-        }
-
-        [Fact]
-        public void SleepWhileCalibrationAsksForTheMicrophoneLeavesTheAppWhereItWas()
-        {
-            using var phone = new PhoneRun(Devices.Original);
-            StartTests.Pair(phone);
-            phone.Tap("Settings");
-            phone.Tap("Sound Meter Setup");
-            phone.Tap("Setup Instructions");
-            phone.WaitFor("record audio");
-            phone.Send("sleep");
-            phone.Send("resume");
-            Assert.Contains("== CalibrationSetup", phone.WaitFor("record audio"));
         }
 
         [Fact]

@@ -74,7 +74,7 @@ namespace JalviFen.Tests
                 (Devices.Pro, "Volume Light Scheduler Settings", "dBButton"),
                 (Devices.Breez, "Home Light Scheduler Settings", "Auto Temperature"),
                 (Devices.Button, "Volume Tone Scheduler Settings", "dBButton"),
-                (Devices.Moon, "Home Scheduler Timer Settings", "Volume 10 · Sound 1"),
+                (Devices.Moon, "Home Scheduler Timer Settings", "Volume Up"),
             };
             foreach (var (device, tabs, shown) in products)
             {
@@ -249,23 +249,26 @@ namespace JalviFen.Tests
         [Fact]
         public void MoonSoundOnOffVolumeUpToThirtyAndSoundChoice()
         {
+            const string power = @"^\[\d+\] <Power>( \(on\))?$";
             using var phone = Open(Devices.Moon, field: "Volume", value: 29);
-            phone.WaitFor("Volume 29 · Sound 1");
-            Shown(phone, "Sound 10", @"^\[\d+\] <Power>( \(on\))?$", " (on)");
-            // Volume up plays the sound; the power button then shows the on colour (no highlight).
-            phone.Tap("Volume Up");
-            phone.WaitFor("Volume 30 · Sound 1");
-            Shown(phone, "Sound 10", @"^\[\d+\] <Power>( \(on\))?$", "");
-            phone.Tap("Volume Up");
-            // The device answers in order: once the sound shows off, a volume sent past 30 would show.
+            // The power button shows the on colour (no highlight) once the device's status says so.
             phone.Tap("<Power>");
-            Shown(phone, "Sound 10", @"^\[\d+\] <Power>( \(on\))?$", " (on)");
-            Assert.Contains("Volume 30 · Sound 1", phone.Screen);
+            Shown(phone, "Sound 10", power, "");
+            phone.Tap("<Power>");
+            Shown(phone, "Sound 10", power, " (on)");
+            // Volume up plays the sound, a step up from the volume the status gave.
+            phone.Tap("Volume Up");
+            Shown(phone, "Sound 10", power, "");
+            SchedulerTests.DeviceKeeps(phone, kept => (int)kept["Volume"] == 30);
+            phone.Tap("Volume Up");
+            // The device answers in order: once the sound shows off, a volume sent past 30 would be kept.
+            phone.Tap("<Power>");
+            Shown(phone, "Sound 10", power, " (on)");
+            Assert.Equal(30, (int)JsonNode.Parse(File.ReadAllText(KeptFile(phone)))["Volume"]);
             phone.Tap("Sound 3");
-            phone.WaitFor("Volume 30 · Sound 3");
-            Shown(phone, "Sound 10", @"^\[\d+\] <Power>( \(on\))?$", "");
+            Shown(phone, "Sound 10", power, "");
             phone.Tap("Volume Down");
-            phone.WaitFor("Volume 29 · Sound 3");
+            SchedulerTests.DeviceKeeps(phone, kept => (int)kept["Volume"] == 29 && (int)kept["Tone"] == 3);
         }
 
         [Fact]

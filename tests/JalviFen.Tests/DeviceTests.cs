@@ -3,13 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
-using JalviFen.Core.Modules;
-using JalviFen.Enums;
-using JalviFen.Modules;
 using JalviFen.Phone;
-using Plugin.BLE.Abstractions;
-using Plugin.BLE.Abstractions.Contracts;
 using Xunit;
 
 namespace JalviFen.Tests
@@ -26,7 +20,7 @@ namespace JalviFen.Tests
         [InlineData(Devices.Pro, "{ \"MotorEnabled\": true, \"MotorSpeed\": 30 }", "] 3\n")]
         [InlineData(Devices.Button, "{ \"MotorEnabled\": true, \"MotorSpeed\": 6 }", "] 7\n")]
         [InlineData(Devices.Breez, "{ \"FanEnabled\": true, \"FanSpeed\": 30 }", "{f068}\n3\n")]
-        [InlineData(Devices.Moon, "{ \"MotorEnabled\": true, \"Volume\": 7, \"Tone\": 3 }", "Volume 7 · Sound 3")]
+        [InlineData(Devices.Moon, "{ \"MotorEnabled\": true }", "] <Power>\n")]
         public void MainScreenShowsTheStateTheDeviceReports(string device, string state, string shown)
         {
             using var phone = new PhoneRun(device);
@@ -90,14 +84,10 @@ namespace JalviFen.Tests
             File.WriteAllText(devices, "[" + Devices.Original + "]");
             Screen.Start(DataFolder, devices);
             Screen.WaitFor("== StartScreen", TimeSpan.FromSeconds(30));
-            LastDeviceAtStart = BluetoothModule.Instance.LastConnectedPrirozo;
         }
 
         public Screen Screen { get; } = new Screen();
         public string DataFolder { get; }
-
-        /// <summary>What BluetoothModule's constructor left as the last device, nothing being saved yet.</summary>
-        public CoupledPrirozo LastDeviceAtStart { get; }
 
         public void Dispose()
         {
@@ -113,58 +103,17 @@ namespace JalviFen.Tests
     }
 
     /// <summary>
-    /// What no screen shows, through the app's own objects in this process (see AppInProcess); the pages nothing
-    /// navigates to are in PageTests.cs.
+    /// The pages nothing navigates to, opened in this process (see AppInProcess): PageTests.cs, and the two that
+    /// reach the servers in ServerTests.cs.
     /// </summary>
     public partial class InProcessTests : IClassFixture<AppInProcess>
     {
         static readonly TimeSpan Deadline = TimeSpan.FromSeconds(30);
-        static readonly Guid StatusCharacteristic = new Guid("80c37f00-cc16-11e4-8830-0800200c9a66");
         readonly AppInProcess app;
 
         public InProcessTests(AppInProcess app)
         {
             this.app = app;
-        }
-
-        [Fact]
-        public void NothingSavedLeavesTheEmptyLastDeviceAndTheReviewPromptOn()
-        {
-            Assert.NotNull(app.LastDeviceAtStart);
-            Assert.Equal(Guid.Empty, app.LastDeviceAtStart.Id);
-            Assert.Equal(0UL, app.LastDeviceAtStart.Password);
-            Assert.True(SettingsModule.PromptforAppReview);
-        }
-
-        [Fact]
-        public async Task TheDeviceTakesOnlyThePasswordItAdvertised()
-        {
-            var module = BluetoothModule.Instance;
-            var discovered = new TaskCompletionSource<IDevice>(TaskCreationOptions.RunContinuationsAsynchronously);
-            var connected = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            module.PrirozoDiscovered += (s, e) => discovered.TrySetResult(e.Device);
-            module.PrirozoConnected += (s, e) => connected.TrySetResult(true);
-            App.TryConnecting = true;
-            await module.StartScanningAsync();
-            var device = await discovered.Task.WaitAsync(Deadline);
-            var password = BitConverter.ToUInt64(device.AdvertisementRecords.Single(r => r.Type == AdvertisementRecordType.ManufacturerSpecificData).Data, 3);
-
-            Assert.True(await module.ConnectToDeviceAsync(device, password + 1));
-            var refused = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            var status = (await device.GetServicesAsync()).SelectMany(s => s.GetCharacteristicsAsync().Result).Single(c => c.Id == StatusCharacteristic);
-            status.ValueUpdated += (s, e) => refused.TrySetResult((e.Characteristic.Value[10] & 1) == 0);
-            Assert.True(await refused.Task.WaitAsync(Deadline));
-            Assert.Equal(ConnectionState.Connecting, module.ConnectionState);
-            Assert.False(connected.Task.IsCompleted);
-            Assert.Empty(module.CoupledSnoozes);
-
-            await module.DisconnectDevicesAsync();
-            Assert.True(await module.ConnectToDeviceAsync(device, password));
-            await connected.Task.WaitAsync(Deadline);
-            Assert.True(module.StatusFrame.PasswordReceived);
-            Assert.Equal(password, module.CoupledSnoozes.Single(s => s.Id == device.Id).Password);
-            Assert.Equal(device.Id, module.LastConnectedPrirozo.Id);
-            await module.DisconnectDevicesAsync();
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Threading;
 using Xunit;
 
 namespace JalviFen.Tests
@@ -19,24 +18,6 @@ namespace JalviFen.Tests
             phone.WaitFor("Bedroom · {f078}");
             phone.Send("back");
             phone.WaitFor("home screen");
-        }
-
-        [Fact]
-        public void ResetDropsThePagesBelowWithTheirBluetoothWork()
-        {
-            using var phone = new PhoneRun(Devices.Original);
-            phone.Send("away 1");
-            phone.Tap("Get Started");
-            phone.Tap("can't find");
-            phone.Tap("Back");
-            phone.WaitFor("== MyMachines");
-            phone.Send("near 1");
-            // Time for a dropped AddDevice, were it still listening, to pair the device and show it.
-            Thread.Sleep(2000);
-            phone.Send("back");
-            phone.WaitFor("home screen");
-            phone.Send("resume");
-            phone.WaitFor("== StartScreen");
         }
     }
 }

@@ -35,7 +35,7 @@ namespace JalviFen.Tests
         }
 
         /// <summary>Waits until the device's kept state passes the check (what the app wrote has reached the device).</summary>
-        static void DeviceKeeps(PhoneRun phone, Func<JsonNode, bool> check)
+        internal static void DeviceKeeps(PhoneRun phone, Func<JsonNode, bool> check)
         {
             var file = Path.Combine(phone.DataFolder, "devices");
             for (var deadline = DateTime.UtcNow.AddSeconds(30); ; Thread.Sleep(100))
@@ -52,6 +52,18 @@ namespace JalviFen.Tests
                 }
                 Assert.True(DateTime.UtcNow < deadline, "The device did not keep what the app wrote.");
             }
+        }
+
+        /// <summary>Opens a new Pro schedule on the days given, its start and stop times set.</summary>
+        static void NewProSchedule(PhoneRun phone, params string[] days)
+        {
+            phone.Tap("· Schedule");
+            foreach (var day in days)
+            {
+                phone.Send("tap " + After(phone, "Save", day + "\n"));
+            }
+            phone.Send("tap " + After(phone, "Start", "Set time"));
+            phone.Send("tap " + After(phone, "Stop", "Set time"));
         }
 
         /// <summary>Waits until the days shown on are these, in screen order.</summary>
@@ -191,11 +203,7 @@ namespace JalviFen.Tests
         public void ProScheduleIsAddedEditedSwitchedAndDeletedAndReadBack()
         {
             using var phone = Open(Devices.Pro);
-            phone.Tap("· Schedule");
-            phone.Send("tap " + After(phone, "Save", "M\n"));
-            phone.Send("tap " + After(phone, "Save", "W\n"));
-            phone.Send("tap " + After(phone, "Start", "Set time"));
-            phone.Send("tap " + After(phone, "Stop", "Set time"));
+            NewProSchedule(phone, "M", "W");
             phone.Send($"type {After(phone, "Start", "time:")} 22:30");
             phone.Send($"type {After(phone, "Stop", "time:")} 07:00");
             phone.Send("tap " + After(phone, "Sound", "switch: off"));
@@ -229,6 +237,19 @@ namespace JalviFen.Tests
             phone.WaitFor("Fade In/Out");
             Assert.DoesNotContain("Schedule 1", phone.Screen);
             DeviceKeeps(phone, kept => Bytes(kept["OnTimers"][0]).Skip(1).All(b => b == 0));
+        }
+
+        [Fact]
+        public void AProScheduleCardsSwipeItemDeletesIt()
+        {
+            using var phone = Open(Devices.Pro);
+            NewProSchedule(phone, "M");
+            phone.Tap("Save");
+            phone.WaitFor("Schedule 1 · M (on)");
+            DeviceKeeps(phone, kept => Bytes(kept["OnTimers"][0])[1] == 0b10);
+            phone.Tap("] X");
+            DeviceKeeps(phone, kept => Bytes(kept["OnTimers"][0]).Skip(1).All(b => b == 0));
+            ConnectionTests.WaitWithout(phone, "Fade In/Out", "Schedule 1");
         }
 
         [Fact]

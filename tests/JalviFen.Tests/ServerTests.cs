@@ -1,10 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using JalviFen.Core.Modules.API;
-using JalviFen.Core.Services.API;
 using JalviFen.Servers;
 using Xunit;
 
@@ -12,9 +11,10 @@ namespace JalviFen.Tests
 {
     /// <summary>
     /// The jobs that reach the network, against the stand-in servers started here. Nothing in the app opens
-    /// EmailSignupPage or WarrantyPage, and their view models need the app's singletons, so those two jobs are
-    /// tried through their services, in this process.
+    /// EmailSignupPage or WarrantyPage: those two jobs are in InProcessTests, which shares this collection since
+    /// the servers started in this process set its JALVIFEN_SERVERS.
     /// </summary>
+    [Collection("Servers")]
     public sealed class ServerTests : IDisposable
     {
         readonly string folder = Directory.CreateTempSubdirectory("jalvifen-servers-").FullName;
@@ -67,23 +67,6 @@ namespace JalviFen.Tests
         }
 
         [Fact]
-        public async Task EmailSignUpSubscribesTheAddressToTheList()
-        {
-            using var servers = StandIns.Start(folder);
-            Assert.True(await new KlaviyoServiceAPI().CreateProfileAsync(new KlaviyoProfile { Email = "ann@example.org", Source = "jalvifen" }));
-            Assert.Equal(new Subscription("YOUR_LIST_ID", "ann@example.org", "jalvifen"), servers.Subscriptions.Single());
-        }
-
-        [Fact]
-        public async Task WarrantyRegistrationStoresTheEmailAndDate()
-        {
-            using var servers = StandIns.Start(folder);
-            Assert.True(await new WarrantyServiceAPI().RegistrateWarrantyAsync(new Warranty { Fields = new Fields { Email = "ann@example.org", Date = "12/14/2026" } }));
-            var fields = servers.Table("Signup").Single().Fields;
-            Assert.Equal(("ann@example.org", "12/14/2026"), (fields["Email"], fields["Date"]));
-        }
-
-        [Fact]
         public void AFirmwareUpdateNeedsTheNetworkThenSendsTheImageAndIsReportedOnce()
         {
             using var servers = StandIns.Start(folder);
@@ -105,6 +88,48 @@ namespace JalviFen.Tests
             phone.WaitFor(" %", 60);
             phone.WaitFor("== MainScreen", 120);
             Assert.Equal("Pro", servers.FirmwareReports.Single().Product);
+        }
+    }
+
+    [Collection("Servers")]
+    public partial class InProcessTests
+    {
+        /// <summary>The page opened by name shows Submit disabled until an address is typed, then submits it to the servers started.</summary>
+        StandIns Submit(string page, string folder)
+        {
+            var servers = StandIns.Start(folder);
+            Open(page);
+            Assert.Contains("Submit (disabled)", app.Screen.Render());
+            var entry = app.Screen.Render().Split('\n').First(l => l.Contains("entry:"));
+            app.Screen.Type(int.Parse(Regex.Match(entry, @"\[(\d+)\]").Groups[1].Value), "ann@example.org");
+            app.Screen.Tap("Submit");
+            app.Screen.WaitFor("Success", Deadline);
+            return servers;
+        }
+
+        [Fact]
+        public void EmailSignUpSubscribesTheAddressToTheList()
+        {
+            var folder = Directory.CreateTempSubdirectory("jalvifen-servers-").FullName;
+            using (var servers = Submit("EmailSignupPage", folder))
+            {
+                Assert.Equal(new Subscription("YOUR_LIST_ID", "ann@example.org", "jalvifen"), servers.Subscriptions.Single());
+            }
+            app.Screen.Back();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void WarrantyRegistrationStoresTheEmailAndDate()
+        {
+            var folder = Directory.CreateTempSubdirectory("jalvifen-servers-").FullName;
+            using (var servers = Submit("WarrantyPage", folder))
+            {
+                var fields = servers.Table("Signup").Single().Fields;
+                Assert.Equal(("ann@example.org", DateTime.Now.ToShortDateString()), (fields["Email"], fields["Date"]));
+            }
+            app.Screen.Back();
+            Directory.Delete(folder, true);
         }
     }
 }
