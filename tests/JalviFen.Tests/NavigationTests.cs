@@ -2,7 +2,7 @@ using Xunit;
 
 namespace JalviFen.Tests
 {
-    /// <summary>Pushing, going back and resetting the pages, with the view models' callbacks, on the phone stand-in.</summary>
+    /// <summary>Pushing and going back, with the view models' callbacks, on the phone stand-in.</summary>
     public class NavigationTests
     {
         [Fact]
