@@ -264,7 +264,7 @@ namespace JalviFen.Tests
             // The device answers in order: once the sound shows off, a volume sent past 30 would be kept.
             phone.Tap("<Power>");
             Shown(phone, "Sound 10", power, " (on)");
-            Assert.Equal(30, (int)JsonNode.Parse(File.ReadAllText(KeptFile(phone)))["Volume"]);
+            SchedulerTests.DeviceKeeps(phone, kept => (int)kept["Volume"] == 30 && !(bool)kept["MotorEnabled"]);
             phone.Tap("Sound 3");
             Shown(phone, "Sound 10", power, "");
             phone.Tap("Volume Down");

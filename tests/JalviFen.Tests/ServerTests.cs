@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using JalviFen.Servers;
 using Xunit;
 
@@ -94,13 +93,16 @@ namespace JalviFen.Tests
     [Collection("Servers")]
     public partial class InProcessTests
     {
-        /// <summary>The page opened by name shows Submit disabled until an address is typed, then submits it to the servers started.</summary>
-        StandIns Submit(string page, string folder)
+        /// <summary>
+        /// The page opened by name shows Submit disabled until an address is typed, then submits it to the servers
+        /// started (their state kept in the app's data folder, a folder a page).
+        /// </summary>
+        StandIns Submit(string page)
         {
-            var servers = StandIns.Start(folder);
-            Open(page);
-            Assert.Contains("Submit (disabled)", app.Screen.Render());
-            var entry = app.Screen.Render().Split('\n').First(l => l.Contains("entry:"));
+            var servers = StandIns.Start(Path.Combine(app.DataFolder, page));
+            var screen = Open(page);
+            Assert.Contains("Submit (disabled)", screen);
+            var entry = screen.Split('\n').First(l => l.Contains("entry:"));
             app.Screen.Type(int.Parse(Regex.Match(entry, @"\[(\d+)\]").Groups[1].Value), "ann@example.org");
             app.Screen.Tap("Submit");
             app.Screen.WaitFor("Success", Deadline);
@@ -110,26 +112,22 @@ namespace JalviFen.Tests
         [Fact]
         public void EmailSignUpSubscribesTheAddressToTheList()
         {
-            var folder = Directory.CreateTempSubdirectory("jalvifen-servers-").FullName;
-            using (var servers = Submit("EmailSignupPage", folder))
+            using (var servers = Submit("EmailSignupPage"))
             {
                 Assert.Equal(new Subscription("YOUR_LIST_ID", "ann@example.org", "jalvifen"), servers.Subscriptions.Single());
             }
             app.Screen.Back();
-            Directory.Delete(folder, true);
         }
 
         [Fact]
         public void WarrantyRegistrationStoresTheEmailAndDate()
         {
-            var folder = Directory.CreateTempSubdirectory("jalvifen-servers-").FullName;
-            using (var servers = Submit("WarrantyPage", folder))
+            using (var servers = Submit("WarrantyPage"))
             {
                 var fields = servers.Table("Signup").Single().Fields;
                 Assert.Equal(("ann@example.org", DateTime.Now.ToShortDateString()), (fields["Email"], fields["Date"]));
             }
             app.Screen.Back();
-            Directory.Delete(folder, true);
         }
     }
 }
