@@ -123,6 +123,7 @@ namespace JalviFen
                 // at the end of this block.
                 ConnectionHold = true;
                 ClosingTime = true;
+                BluetoothPrompted = false;
                 IsOTAUpdating = false;
                 TryConnecting = false;
 
@@ -162,17 +163,19 @@ namespace JalviFen
             {
                 ClosingTime = false;
                 IsOTAUpdating = false;
-                // Restart the write processor that was left from sleep; OnInitialized starts it
-                // the same way.
-                BaseModule<BluetoothModule>.Instance.StartWriteCommandProcessor();
 
                 // With Bluetooth off, show the popup and skip navigation; the state-change handler
-                // closes the popup once it turns back on.
-                if (!CrossBluetoothLE.Current.IsOn)
+                // closes the popup once it turns back on and resumes from here.
+                BluetoothPrompted = !CrossBluetoothLE.Current.IsOn;
+                if (BluetoothPrompted)
                 {
                     await ShowBluetoothOffPopUpAsync();
                     return;
                 }
+
+                // Restart the write processor that was left from sleep; OnInitialized starts it
+                // the same way.
+                BaseModule<BluetoothModule>.Instance.StartWriteCommandProcessor();
 
                 // Same routing as OnInitialized: last machine known goes to Connecting, coupled
                 // but none last goes to MyMachines, otherwise StartScreen.
@@ -314,6 +317,10 @@ namespace JalviFen
                 case BluetoothState.On:
                     {
                         await CloseBluetoothOffPopUpAsync();
+                        if (BluetoothPrompted)
+                        {
+                            (Current as App)?.OnResume();
+                        }
                         break;
                     }
             }

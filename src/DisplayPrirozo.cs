@@ -106,12 +106,16 @@ namespace JalviFen
         }
 
         /// <summary>
-        /// IsSearchingFor depends on this, but this setter does not raise a change for it.
+        /// IsSearchingFor depends on this, so this setter raises a change for it too.
         /// </summary>
         public bool IsCurrent 
         { 
             get => _isCurrent; 
-            set => SetProperty(ref _isCurrent, value); 
+            set 
+            {
+                SetProperty(ref _isCurrent, value);
+                RaisePropertyChanged(nameof(IsSearchingFor));
+            } 
         }
 
         public DisplayPrirozo(string name, Guid id, JalviFen.Enums.Products product)//Just for discovered Snoozes

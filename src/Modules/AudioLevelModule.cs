@@ -334,17 +334,19 @@ namespace JalviFen.Modules
                     return true;
             }
         }
-        public void StartMeasurements()
+        public bool StartMeasurements()
         {
-            // Recording failures are only reported to App Center. Calibration still proceeds, but
-            // without audio updates the sample stages do not advance.
+            // Recording failures are reported to App Center and returned, so a calibration does
+            // not start without audio updates.
             try
             {
                 AudioDetector.StartRecording();
+                return true;
             }
             catch (Exception e)
             {
                 Crashes.TrackError(e);
+                return false;
             }
         }
         public void StopMeasurements()
@@ -360,7 +362,10 @@ namespace JalviFen.Modules
         }
         public void StartCalibration()
         {
-            StartMeasurements();
+            if (!StartMeasurements())
+            {
+                return;
+            }
             // Subscribe and set WaitingForOff before sending the first command, so the device's
             // reply cannot arrive unhandled.
             BluetoothModule.PrirozoStatusUpdated += BluetoothModule_PrirozoStatusUpdated;

@@ -310,10 +310,10 @@ namespace JalviFen.Modules
             this.ConnectionState = ConnectionState.Connecting;
             var advertisementData = device?.AdvertisementRecords?.FirstOrDefault(s => s.Type == AdvertisementRecordType.ManufacturerSpecificData);
             // Without manufacturer data of at least three bytes, nightlight and firmware cannot be
-            // derived, so the connect is refused. ConnectionState has already been set to
-            // Connecting at this point and is left that way.
+            // derived, so the connect is refused and ConnectionState goes back to Disconnected.
             if (advertisementData?.Data == null || advertisementData.Data.Length <= PrirozoAdvertisingDataFlagsByte)
             {
+                this.ConnectionState = ConnectionState.Disconnected;
                 return false;
             }
             _cancellationTokenSource = new CancellationTokenSource();
@@ -1044,8 +1044,8 @@ namespace JalviFen.Modules
                         FadeOffSlope = BitConverter.ToUInt32(e.Characteristic.Value, 9),
                         FadeOffConstant = BitConverter.ToUInt32(e.Characteristic.Value, 13),
                     };
+                    this.PrirozoFadeProUpdate?.Invoke(sender, this.FadeProResponseFrame);
                 }
-                this.PrirozoFadeProUpdate?.Invoke(sender, this.FadeProResponseFrame);
                 break;
 
             case (byte)BluegigaResponseCommand.SendCapSettings:
@@ -1054,7 +1054,7 @@ namespace JalviFen.Modules
                 {
                     Power = e.Characteristic.Value[1],
                     Faster = e.Characteristic.Value[2],
-                    Slower = e.Characteristic.Value[2],
+                    Slower = e.Characteristic.Value[3],
                     Debounce = e.Characteristic.Value[5],
                     ArraySize = e.Characteristic.Value[6],
                     IIR = e.Characteristic.Value[7],
@@ -1311,7 +1311,7 @@ namespace JalviFen.Modules
             if (coupledPrirozo == null) return;
             // Forgetting the last-used unit also clears the saved record directly, because the
             // LastConnectedPrirozo setter does not save records whose password is 0.
-            if (id == LastConnectedPrirozo.Id)
+            if (id == LastConnectedPrirozo?.Id)
             {
                 SettingsModule.LastConnectedDevice = JsonConvert.SerializeObject(new CoupledPrirozo(String.Empty, System.Guid.Empty, 0x00, FirmwareVersions.V0, Products.Unknown));
                 LastConnectedPrirozo = new CoupledPrirozo(String.Empty, System.Guid.Empty, 0x00, FirmwareVersions.V0, Products.Unknown);

@@ -239,6 +239,16 @@ namespace JalviFen.Tests
             phone.WaitFor("-- popup BTOffPopUp");
             phone.Send("bluetooth on");
             WaitWithout(phone, "Bedroom · {f078}", "BTOffPopUp");
+
+            // A resume with it off reconnects once it is on.
+            phone.Send("bluetooth off");
+            phone.Restart();
+            phone.WaitFor("-- popup BTOffPopUp");
+            phone.Send("sleep");
+            phone.Send("resume");
+            phone.WaitFor("-- popup BTOffPopUp");
+            phone.Send("bluetooth on");
+            WaitWithout(phone, "Bedroom · {f078}", "BTOffPopUp");
         }
 
         [Fact]

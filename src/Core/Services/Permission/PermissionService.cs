@@ -81,12 +81,18 @@ namespace JalviFen.Core.Services.Permission
 
         private void ConfigureAlertMessage(BasePermission permission)
         {
-            // Matches the runtime class name, so only Microphone sets text; any other permission
-            // keeps the text from the previous call, or empty strings on the first.
+            // Matches the runtime class name, so only Microphone and the location permissions set
+            // text; any other permission keeps the text from the previous call, or empty strings
+            // on the first.
             if (permission.GetType().Name == "Microphone")
             {
                 MessageTitle = MESSAGE_RECORD_TITLE;
                 Message = MESSAGE_RECORD;
+            }
+            else if (permission.GetType().Name.StartsWith("Location"))
+            {
+                MessageTitle = MESSAGE_LOCATION_TITLE;
+                Message = MESSAGE_LOCATION;
             }
         }
 
