@@ -14,7 +14,7 @@ namespace JalviFen.Controls
             BindableProperty.Create(nameof(NameChangedCommand), typeof(ICommand), typeof(ImageButton), null);
 
         public static readonly BindableProperty DiscoveredProperty = BindableProperty.Create(
-            nameof(Discovered), typeof(object), typeof(bool), propertyChanged: DiscoveredChanged);
+            nameof(Discovered), typeof(bool), typeof(ConfigurationDeviceNameView), false, propertyChanged: DiscoveredChanged);
 
         private Entry nameEntry;
 
@@ -76,7 +76,6 @@ namespace JalviFen.Controls
         {
             if (bindable is ConfigurationDeviceNameView dn)
             {
-                // newValue is checked before the cast because the property is declared as object.
                 if (dn.nameEntry != null && newValue != null)
                 {
                     if ((bool)newValue == true)

@@ -50,9 +50,8 @@ namespace JalviFen.Controls
         /// </summary>
         void ICustomTimePickerController.TimePickerPressed()
         {
-            // StartedCommand must be bound before the platform side reports a press; there is no
-            // null check here.
-            if (StartedCommand.CanExecute(null))
+            // Without a bound StartedCommand the press is ignored.
+            if (StartedCommand != null && StartedCommand.CanExecute(null))
             {
                 StartedCommand.Execute(null);
             }
@@ -62,9 +61,9 @@ namespace JalviFen.Controls
         /// </summary>
         void ICustomTimePickerController.TimePickerExited()
         {
-            // ExitedCommand likewise must be bound; it is called with a null parameter, and the
-            // picked time is read from the Time property instead.
-            if (ExitedCommand.CanExecute(null))
+            // Likewise for ExitedCommand; it is called with a null parameter, and the picked time
+            // is read from the Time property instead.
+            if (ExitedCommand != null && ExitedCommand.CanExecute(null))
             {
                 ExitedCommand.Execute(null);
             }

@@ -65,9 +65,7 @@ namespace JalviFen.Controls
 
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
-            // CanExecute is checked with null while Execute gets CommandParameter, so a command
-            // whose CanExecute depends on the parameter sees a different value in each call.
-            if (Command != null && Command.CanExecute(null))
+            if (Command != null && Command.CanExecute(CommandParameter))
             {
                 // With TapEnabled false the tap is swallowed quietly; the DisabledImage is the
                 // only visible cue.

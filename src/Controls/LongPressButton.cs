@@ -18,12 +18,12 @@ namespace JalviFen.Controls
         }
 
         /// <summary>
-        /// Expected to be called by platform code that detects the long press. LongPressCommand
-        /// must be bound beforehand; there is no null check.
+        /// Expected to be called by platform code that detects the long press; without a bound
+        /// LongPressCommand the press is ignored.
         /// </summary>
         public void SendLongPress()
         {
-            if (LongPressCommand.CanExecute(null))
+            if (LongPressCommand != null && LongPressCommand.CanExecute(null))
             {
                 LongPressCommand.Execute(null);
             }

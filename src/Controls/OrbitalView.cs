@@ -31,7 +31,7 @@ namespace JalviFen.Controls
         /// The moon image is only created here, and its position constraints read the planet, so
         /// PlanetImage has to be set before MoonImage.
         /// </summary>
-        public static readonly BindableProperty MoonImageProperty = BindableProperty.Create("OffImage", typeof(ImageSource), typeof(OrbitalView), null, propertyChanged: OnMoonImageChanged);
+        public static readonly BindableProperty MoonImageProperty = BindableProperty.Create(nameof(MoonImage), typeof(ImageSource), typeof(OrbitalView), null, propertyChanged: OnMoonImageChanged);
         public ImageSource MoonImage
         {
             get { return (ImageSource)GetValue(MoonImageProperty); }
@@ -53,8 +53,8 @@ namespace JalviFen.Controls
             var orbitalView = bindable as OrbitalView;
 
             // Only a real change starts or stops the loop, so setting true twice never starts a
-            // second loop on the same moon.
-            if (orbitalView != null && (bool)oldValue != (bool)newValue)
+            // second loop on the same moon. Without the moon yet, OnMoonImageChanged starts it.
+            if (orbitalView != null && orbitalView.moon != null && (bool)oldValue != (bool)newValue)
             {
                 if ((bool)newValue)
                 {
@@ -178,6 +178,7 @@ namespace JalviFen.Controls
                             return planet.Height * 0.7;
                         })
                     );
+                OnIsAnimatingChanged(orbitalView, false, orbitalView.IsAnimating);
 
                 return;
 

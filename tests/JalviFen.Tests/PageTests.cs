@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using JalviFen.Controls;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xunit;
@@ -103,6 +104,20 @@ namespace JalviFen.Tests
             app.Screen.Back();
             Assert.Contains("PRIROZO WARRANTY", Open("WarrantyPage"));
             app.Screen.Back();
+            Assert.Empty(app.Screen.Errors);
+        }
+
+        /// <summary>The controls no page places, called as the platform calls them, with no command bound and no image set.</summary>
+        [Fact]
+        public void ControlsNothingPlacesIgnoreCallsWithNothingBound()
+        {
+            app.Screen.Act(() =>
+            {
+                new LongPressButton().SendLongPress();
+                ((ICustomTimePickerController)new CustomTimePicker()).TimePickerPressed();
+                ((ICustomTimePickerController)new CustomTimePicker()).TimePickerExited();
+                new OrbitalView().IsAnimating = true;
+            });
             Assert.Empty(app.Screen.Errors);
         }
 
