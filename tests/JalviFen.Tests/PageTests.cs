@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using JalviFen.Controls;
+using JalviFen.Core.Controls.V3;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xunit;
@@ -119,6 +120,16 @@ namespace JalviFen.Tests
                 new OrbitalView().IsAnimating = true;
             });
             Assert.Empty(app.Screen.Errors);
+        }
+
+        /// <summary>The sound meter calibrated again after an abort spreads its bars over its 49 columns as before.</summary>
+        [Fact]
+        public void TheMeterCalibratedAgainKeepsItsColumns()
+        {
+            var meter = new DecibelLevelControl { Calibrated = true };
+            meter.Calibrated = false;
+            meter.Calibrated = true;
+            Assert.Equal((1, 49), (meter.RowDefinitions.Count, meter.ColumnDefinitions.Count));
         }
 
         /// <summary>LanguagePage's choice, kept in the phone's preferences, is the language of the next start.</summary>

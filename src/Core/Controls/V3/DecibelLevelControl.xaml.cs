@@ -205,6 +205,8 @@ namespace JalviFen.Core.Controls.V3
             {
                 Children.RemoveAt(0);
             }
+            RowDefinitions.Clear();
+            ColumnDefinitions.Clear();
         }
 
         public float DecibelLevel
@@ -285,6 +287,7 @@ namespace JalviFen.Core.Controls.V3
             if ((bool)newValue == true)
             {
                 control.Initialize();
+                OnDecibelLevelChanged(control, 0f, control.DecibelLevel);
             } else
             {
                 control.Deinitialize();
