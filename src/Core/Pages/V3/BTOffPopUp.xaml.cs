@@ -32,6 +32,7 @@ namespace JalviFen.Core.Pages.V3
                 BTOffHeaderLabel.IsVisible = false;
                 BTPermissionOffHeaderLabel.IsVisible = true;
                 BTOffLabel.IsVisible = false;
+                BTOffAndroidLabel.IsVisible = false;
                 BTOffPermissionLabel.IsVisible = true;
                 BTOffPermissionButton.IsVisible = true;
             }

@@ -18,11 +18,12 @@ namespace JalviFen.Core.Pages.V3
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
-			// Reset on every appearance, not only in the constructor, so a returning visit starts
-			// with submit disabled even when the bound email text is kept.
+			// Reset on every appearance, not only in the constructor; a returning visit then takes
+			// submit's state from the bound email text it kept.
 			InvalidEmailWarning.IsVisible = false;
 			SubmitButton.IsEnabled = false;
 			DisabledButton.IsVisible = true;
+			EmailEntry_TextChanged(EmailEntry, null);
 		}
 
 		void EntryFocus(object sender, FocusEventArgs e)
