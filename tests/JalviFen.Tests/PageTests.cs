@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using JalviFen.Controls;
+using JalviFen.Core.Controls.V3;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xunit;
@@ -104,6 +106,30 @@ namespace JalviFen.Tests
             Assert.Contains("PRIROZO WARRANTY", Open("WarrantyPage"));
             app.Screen.Back();
             Assert.Empty(app.Screen.Errors);
+        }
+
+        /// <summary>The controls no page places, called as the platform calls them, with no command bound and no image set.</summary>
+        [Fact]
+        public void ControlsNothingPlacesIgnoreCallsWithNothingBound()
+        {
+            app.Screen.Act(() =>
+            {
+                new LongPressButton().SendLongPress();
+                ((ICustomTimePickerController)new CustomTimePicker()).TimePickerPressed();
+                ((ICustomTimePickerController)new CustomTimePicker()).TimePickerExited();
+                new OrbitalView().IsAnimating = true;
+            });
+            Assert.Empty(app.Screen.Errors);
+        }
+
+        /// <summary>The sound meter calibrated again after an abort spreads its bars over its 49 columns as before.</summary>
+        [Fact]
+        public void TheMeterCalibratedAgainKeepsItsColumns()
+        {
+            var meter = new DecibelLevelControl { Calibrated = true };
+            meter.Calibrated = false;
+            meter.Calibrated = true;
+            Assert.Equal((1, 49), (meter.RowDefinitions.Count, meter.ColumnDefinitions.Count));
         }
 
         /// <summary>LanguagePage's choice, kept in the phone's preferences, is the language of the next start.</summary>
