@@ -35,11 +35,12 @@ namespace JalviFen.Core.Pages.V3
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            // Resets to the disabled state each time the page shows, even if bound UserEmail text
-            // is already present; TextChanged re-enables it only once the text changes.
+            // Resets to the disabled state each time the page shows, then takes submit's state
+            // from any bound UserEmail text already present.
             InvalidEmailWarning.IsVisible = false;
             SubmitButton.IsEnabled = false;
             DisabledButton.IsVisible = true;
+            EmailEntry_TextChanged(EmailEntry, null);
         }
 
         private void EntryFocus(object sender, FocusEventArgs e)
