@@ -90,6 +90,20 @@ namespace JalviFen.Tests
         }
 
         [Fact]
+        public void PairingPassesOverADeviceAdvertisingAnAllZeroKey()
+        {
+            using var phone = new PhoneRun(Devices.Original + "," + Devices.Pro);
+            phone.WaitFor("Get Started");
+            File.WriteAllText(Path.Combine(phone.DataFolder, "devices", "8b408a58-bcdf-4c3d-bbd4-405cab45a3f4.json"), "{ \"Password\": 0, \"Firmware\": 3 }");
+            phone.Restart();
+            phone.Tap("Get Started");
+            phone.Type("entry:", "");
+
+            phone.WaitFor("== MainScreen");
+            Assert.Contains("4647dd20-0fe9-4824-a7b3-32e059127553", File.ReadAllText(Path.Combine(phone.DataFolder, "preferences.json")));
+        }
+
+        [Fact]
         public void SearchingGoesBackToMyMachinesWhichAddsANewDevice()
         {
             using var phone = new PhoneRun(Devices.OriginalNotPairing);

@@ -229,6 +229,11 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 return;
             }
+            // An all-zero key (bytes 3 to 10) can't be connected with, so the device is passed over.
+            if (System.BitConverter.ToUInt64(payload.Data, 3) == 0)
+            {
+                return;
+            }
 
             deviceTargetID = e.Device.Id;
 
