@@ -88,6 +88,27 @@ namespace JalviFen.Tests
             phone.WaitFor("== MainScreen", 120);
             Assert.Equal("Pro", servers.FirmwareReports.Single().Product);
         }
+
+        [Fact]
+        public void AFirmwareUpdateStopsAtItsAlertWhenTheServiceCannotBeReached()
+        {
+            string address;
+            using (var servers = StandIns.Start(folder))
+            {
+                address = servers.Address;
+            }
+            using var phone = new PhoneRun(Devices.Pro, address);
+            StartTests.Pair(phone);
+            phone.Tap("· Settings");
+            phone.Tap("Software Update");
+            phone.Tap("] Update");
+            phone.WaitFor("Check Internet Connection");
+            phone.Tap("Got it");
+            phone.Send("wait Pro.V6");
+            phone.Send("tap {f053}");
+            phone.WaitFor("== MainScreen");
+            Assert.DoesNotContain("[crash]", phone.Output);
+        }
     }
 
     [Collection("Servers")]

@@ -147,11 +147,21 @@ namespace JalviFen.Core.ViewModels.V3
             App.IsOTAUpdating = true;
 
             await GetFirmwareVersionAndURL();
+            // A failed lookup has shown its alert and left no address to download from.
+            if (_firmwareURL == null) return;
 
             if (Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet)
             {
-                WebClient client = new WebClient();
-                FirmwareBinFile = await client.DownloadDataTaskAsync(_firmwareURL);
+                try
+                {
+                    using WebClient client = new WebClient();
+                    FirmwareBinFile = await client.DownloadDataTaskAsync(_firmwareURL);
+                }
+                catch (WebException)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Check Internet Connection", "Unable to download new firmware. Please check your internet connection.", "Got it");
+                    return;
+                }
             }
             else
             {
