@@ -261,8 +261,8 @@ namespace JalviFen.Core.ViewModels.V3
                         ConnectionResult = await BluetoothModule.RetryConnectToDevice(e.Device, password);
                     
                     // On failure, scanning resumes and the discovery handler is restored, so the
-                    // next advertiser gets a chance.
-                    if (!ConnectionResult)
+                    // next advertiser gets a chance; not once the user has cancelled and left.
+                    if (!ConnectionResult && !IsCancelling)
                     {
                         shouldScan = true;
                         BluetoothModule.PrirozoDiscovered += BluetoothModule_PrirozoDiscovered;
@@ -275,6 +275,7 @@ namespace JalviFen.Core.ViewModels.V3
                     {
                         ConnectionResult = false;
                         isConnecting = false;
+                        if (IsCancelling) return;
                         shouldScan = true;
                         BluetoothModule.PrirozoDiscovered += BluetoothModule_PrirozoDiscovered;
                         await BluetoothModule.StartScanningAsync();
