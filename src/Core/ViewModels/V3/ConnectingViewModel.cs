@@ -155,7 +155,8 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 await BluetoothModule.DisconnectDevicesAsync();
             }
-
+            // Left or cancelled during the waits above: nothing is subscribed.
+            if (!runDotAnimation) return;
 
             //Subscribe Events
             BluetoothModule.PrirozoDiscovered += BluetoothModule_PrirozoDiscovered;
