@@ -258,13 +258,14 @@ namespace JalviFen.Core.ViewModels.V3
             set => SetProperty(ref _dot3, value);
         }
 
+        bool destroyed;
         /// <summary>
         /// This cycles the three dots every 400 ms, a full pass taking 1.6 s, until the finish view
-        /// becomes visible.
+        /// becomes visible or the page is destroyed.
         /// </summary>
         async Task DotLoader()
         {
-            while(!IsFinishVisible)
+            while(!IsFinishVisible && !destroyed)
             {
                 Dot1 = Dot2 = Dot3 = Color.Transparent;
                 await Task.Delay(400);
@@ -292,7 +293,7 @@ namespace JalviFen.Core.ViewModels.V3
             CalibrationStatusLabel = AppResources.calibrationinprogress;
 
             // The loop is started without blocking the constructor and runs until IsFinishVisible
-            // becomes true.
+            // becomes true or the page is destroyed.
             DotLoader().Await();
 
             // The step text depends on the connected product, read from BluetoothModule. The
@@ -354,6 +355,11 @@ namespace JalviFen.Core.ViewModels.V3
             // This must match the subscription in Initialize to avoid leaking this view model
             // through the shared module.
             AudioLevelModule.CalibrationFinished -= AudioLevelModule_CalibrationFinished; 
+        }
+
+        public override void Destroy()
+        {
+            destroyed = true;
         }
 
         void AudioLevelModule_CalibrationFinished(object sender, EventArgs e)
