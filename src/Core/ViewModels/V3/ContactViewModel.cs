@@ -118,10 +118,10 @@ namespace JalviFen.Core.ViewModels.V3
             // Try to send using email server
             try
             {
-                var message = new MailMessage();
+                using var message = new MailMessage();
                 // JALVIFEN_SERVERS (host:port) points the mail at the stand-in relay on port+1, in plain SMTP.
                 var relay = Environment.GetEnvironmentVariable("JALVIFEN_SERVERS")?.Split(':');
-                var smtp = new SmtpClient(relay?[0] ?? "mail.smtp2go.com", relay == null ? 2525 : int.Parse(relay[1]) + 1)
+                using var smtp = new SmtpClient(relay?[0] ?? "mail.smtp2go.com", relay == null ? 2525 : int.Parse(relay[1]) + 1)
                 {
                     Credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD"),
                     EnableSsl = relay == null
@@ -154,13 +154,13 @@ namespace JalviFen.Core.ViewModels.V3
                         To = { "support@helpdesk.example" }
                     };
 
-                    // The form is cleared before the composer opens, so the text survives only in
-                    // the drafted message.
+                    await Email.ComposeAsync(message);
+
+                    // The form is cleared once the composer has opened, so the text survives in
+                    // the drafted message, and in the form when the composer can't be opened.
                     FullName = "";
                     UserEmail = "";
                     UserMessage = "";
-
-                    await Email.ComposeAsync(message);
                 }
                 catch
                 {
