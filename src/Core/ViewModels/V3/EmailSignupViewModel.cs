@@ -118,8 +118,8 @@ namespace JalviFen.Core.ViewModels.V3
                 KlaviyoServiceAPI klaviyoServiceAPI = new KlaviyoServiceAPI();
                 var success = await klaviyoServiceAPI.CreateProfileAsync(newProfile);
 
-                // IsSending stays true on the failure paths below, which is fine because they
-                // navigate away.
+                // The failure paths below navigate away; IsSending is cleared after them, as this
+                // page stays on the stack.
                 if (success)
                 {
                     IsSending = false;
@@ -135,6 +135,7 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 await GoAddDevice();
             }
+            IsSending = false;
         }
     }
 }
