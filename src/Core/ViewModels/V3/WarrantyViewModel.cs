@@ -88,12 +88,14 @@ namespace JalviFen.Core.ViewModels.V3
                     return;
                 }
 
+                // A submit after the offline error marks its date with "t".
+                var retried = NetworkError;
                 NetworkError = false;
                
                 if (await WarrantyServiceAPI.RegistrateWarrantyAsync(new Warranty() { Fields = new Fields() 
                                                                                                         { 
                                                                                                             Email = UserEmail, 
-                                                                                                            Date = NetworkError ? DateTime.Now.ToShortDateString() + "t" : DateTime.Now.ToShortDateString() 
+                                                                                                            Date = retried ? DateTime.Now.ToShortDateString() + "t" : DateTime.Now.ToShortDateString() 
                                                                                                         } 
                                                                             }))
                 {
