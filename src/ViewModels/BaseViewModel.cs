@@ -86,8 +86,8 @@ namespace JalviFen.ViewModels
         #region Navigation commands
         private async Task ExecuteExit()
         {
-            // Relative navigation pushes StartScreen onto the existing stack.
-            await NavigationService.NavigateAsync("StartScreen");
+            // An absolute path resets the navigation stack, so Back cannot return to the pages exited.
+            await NavigationService.NavigateAsync("/StartScreen");
         }
 
         protected virtual async Task ExecuteGoBack()
