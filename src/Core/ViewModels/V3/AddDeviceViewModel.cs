@@ -229,6 +229,11 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 return;
             }
+            // An all-zero key (bytes 3 to 10) can't be connected with, so the device is passed over.
+            if (System.BitConverter.ToUInt64(payload.Data, 3) == 0)
+            {
+                return;
+            }
 
             deviceTargetID = e.Device.Id;
 
@@ -256,8 +261,8 @@ namespace JalviFen.Core.ViewModels.V3
                         ConnectionResult = await BluetoothModule.RetryConnectToDevice(e.Device, password);
                     
                     // On failure, scanning resumes and the discovery handler is restored, so the
-                    // next advertiser gets a chance.
-                    if (!ConnectionResult)
+                    // next advertiser gets a chance; not once the user has cancelled and left.
+                    if (!ConnectionResult && !IsCancelling)
                     {
                         shouldScan = true;
                         BluetoothModule.PrirozoDiscovered += BluetoothModule_PrirozoDiscovered;
@@ -270,6 +275,7 @@ namespace JalviFen.Core.ViewModels.V3
                     {
                         ConnectionResult = false;
                         isConnecting = false;
+                        if (IsCancelling) return;
                         shouldScan = true;
                         BluetoothModule.PrirozoDiscovered += BluetoothModule_PrirozoDiscovered;
                         await BluetoothModule.StartScanningAsync();
