@@ -3005,14 +3005,17 @@ namespace JalviFen.Core.ViewModels.V3
                     if (Brightness >= BrightnessHigh)
                     {
                         NightLightState = LightState.High;
+                        CurrentLightlevel = BrightnessHigh;
                     }
                     else if (Brightness >= BrightnessMed)
                     {
                         NightLightState = LightState.Medium;
+                        CurrentLightlevel = BrightnessMed;
                     }
                     else
                     {
                         NightLightState = LightState.Low;
+                        CurrentLightlevel = BrightnessLow;
                     }
                     IsNightMode = false;
                 }
@@ -3022,6 +3025,7 @@ namespace JalviFen.Core.ViewModels.V3
                     IsNightMode = false;
                 }
             }
+            IsLightEnabled = IsNightLightOn && !IsNightMode;
         }
 
         private void ReadNightLight(bool IsNightLightOn, int Brightness, bool IsNightLightModeEnabled)
