@@ -1653,6 +1653,8 @@ namespace JalviFen.Core.ViewModels.V3
         {
             if (IsOriginal)
             {
+                // Original V5/V7 attached this handler twice, so it is removed twice.
+                BluetoothModule.PrirozoStatusUpdated -= Original_BTStatusUpdate;
                 BluetoothModule.PrirozoStatusUpdated -= Original_BTStatusUpdate;
             }
             if (IsButton)
