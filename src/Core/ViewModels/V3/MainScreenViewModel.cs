@@ -1873,13 +1873,17 @@ namespace JalviFen.Core.ViewModels.V3
             }
             // Pro schedules arrive as one frame per slot and per on/off command. Timers are built
             // only after all 7 start and 7 stop frames are in, and the handlers are detached first
-            // so that late frames cannot add to the lists again.
+            // so that late frames cannot add to the lists again. The lists are then emptied for
+            // the next request.
             if (ProStartScheduleFrames.Count() == 7 && ProStopScheduleFrames.Count() == 7)
             {
 
                 BluetoothModule.PrirozoTimerProOnScheduleUpdate -= BluetoothModule_PrirozoProTimerScheduleUpdate;
                 BluetoothModule.PrirozoTimerProOffScheduleUpdate -= BluetoothModule_PrirozoProTimerScheduleUpdate;
+                ProTimers.Clear();
                 MakeProTimers();
+                ProStartScheduleFrames.Clear();
+                ProStopScheduleFrames.Clear();
 
             }
         }
