@@ -1285,7 +1285,7 @@ namespace JalviFen.Core.ViewModels.V3
 
                     // Tapping the device already connected only shows a hint. Selection needs the
                     // device to be discovered, coupled and listed.
-                    if (LastConnectedPrirozo.Id == id)
+                    if (LastConnectedPrirozo?.Id == id)
                     {
                         await App.Current.MainPage.DisplayAlert("Connected", "You are already connected to this White Noise Machine. Press and hold to rename or remove.", "Got it");
                         return;
