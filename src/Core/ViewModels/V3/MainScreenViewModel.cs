@@ -1451,11 +1451,11 @@ namespace JalviFen.Core.ViewModels.V3
 
 
                 // This finds the display entry for the connected device. If none matches,
-                // LastConnectedPrirozo is null and the next line throws into the empty catch,
-                // skipping the visibility flags below.
+                // LastConnectedPrirozo is null and no entry is marked current.
                 LastConnectedPrirozo = DisplaySnoozes.FirstOrDefault(s => s.Id == BluetoothModule?.CoupledSnoozes?.FirstOrDefault(x => x.Id == BluetoothModule?.CurrentlyConnectedPrirozo?.Id)?.Id);
 
-                LastConnectedPrirozo.IsCurrent = true;
+                if (LastConnectedPrirozo != null)
+                    LastConnectedPrirozo.IsCurrent = true;
 
                 // The current device is sorted to the top. OrderByDescending is stable, so the
                 // others keep their coupled order.
