@@ -1285,7 +1285,7 @@ namespace JalviFen.Core.ViewModels.V3
 
                     // Tapping the device already connected only shows a hint. Selection needs the
                     // device to be discovered, coupled and listed.
-                    if (LastConnectedPrirozo.Id == id)
+                    if (LastConnectedPrirozo?.Id == id)
                     {
                         await App.Current.MainPage.DisplayAlert("Connected", "You are already connected to this White Noise Machine. Press and hold to rename or remove.", "Got it");
                         return;
@@ -1451,11 +1451,11 @@ namespace JalviFen.Core.ViewModels.V3
 
 
                 // This finds the display entry for the connected device. If none matches,
-                // LastConnectedPrirozo is null and the next line throws into the empty catch,
-                // skipping the visibility flags below.
+                // LastConnectedPrirozo is null and no entry is marked current.
                 LastConnectedPrirozo = DisplaySnoozes.FirstOrDefault(s => s.Id == BluetoothModule?.CoupledSnoozes?.FirstOrDefault(x => x.Id == BluetoothModule?.CurrentlyConnectedPrirozo?.Id)?.Id);
 
-                LastConnectedPrirozo.IsCurrent = true;
+                if (LastConnectedPrirozo != null)
+                    LastConnectedPrirozo.IsCurrent = true;
 
                 // The current device is sorted to the top. OrderByDescending is stable, so the
                 // others keep their coupled order.
@@ -1653,6 +1653,8 @@ namespace JalviFen.Core.ViewModels.V3
         {
             if (IsOriginal)
             {
+                // Original V5/V7 attached this handler twice, so it is removed twice.
+                BluetoothModule.PrirozoStatusUpdated -= Original_BTStatusUpdate;
                 BluetoothModule.PrirozoStatusUpdated -= Original_BTStatusUpdate;
             }
             if (IsButton)
@@ -1871,13 +1873,17 @@ namespace JalviFen.Core.ViewModels.V3
             }
             // Pro schedules arrive as one frame per slot and per on/off command. Timers are built
             // only after all 7 start and 7 stop frames are in, and the handlers are detached first
-            // so that late frames cannot add to the lists again.
+            // so that late frames cannot add to the lists again. The lists are then emptied for
+            // the next request.
             if (ProStartScheduleFrames.Count() == 7 && ProStopScheduleFrames.Count() == 7)
             {
 
                 BluetoothModule.PrirozoTimerProOnScheduleUpdate -= BluetoothModule_PrirozoProTimerScheduleUpdate;
                 BluetoothModule.PrirozoTimerProOffScheduleUpdate -= BluetoothModule_PrirozoProTimerScheduleUpdate;
+                ProTimers.Clear();
                 MakeProTimers();
+                ProStartScheduleFrames.Clear();
+                ProStopScheduleFrames.Clear();
 
             }
         }
@@ -3005,14 +3011,17 @@ namespace JalviFen.Core.ViewModels.V3
                     if (Brightness >= BrightnessHigh)
                     {
                         NightLightState = LightState.High;
+                        CurrentLightlevel = BrightnessHigh;
                     }
                     else if (Brightness >= BrightnessMed)
                     {
                         NightLightState = LightState.Medium;
+                        CurrentLightlevel = BrightnessMed;
                     }
                     else
                     {
                         NightLightState = LightState.Low;
+                        CurrentLightlevel = BrightnessLow;
                     }
                     IsNightMode = false;
                 }
@@ -3022,6 +3031,7 @@ namespace JalviFen.Core.ViewModels.V3
                     IsNightMode = false;
                 }
             }
+            IsLightEnabled = IsNightLightOn && !IsNightMode;
         }
 
         private void ReadNightLight(bool IsNightLightOn, int Brightness, bool IsNightLightModeEnabled)
