@@ -407,7 +407,7 @@ namespace JalviFen.Core.ViewModels.V3
 
         public ICommand EnableTimerCommand => new Command<TimerModel>(EnableTimer);
 
-        private void EnableTimer(TimerModel item)
+        private async void EnableTimer(TimerModel item)
         {
             if (item == null)
                 return;
@@ -429,8 +429,8 @@ namespace JalviFen.Core.ViewModels.V3
                 }
             }
 
-            Task.Run(async () => await SaveTimersBluetooth());
-            Task.Run(async () => await SaveTimersLocalStorage());
+            await SaveTimersBluetooth();
+            await SaveTimersLocalStorage();
         }
 
         public ICommand StartTimerCommand => new Command<TimerModel>(StartTimer);
