@@ -113,10 +113,11 @@ namespace JalviFen.Tests
             }
         }
 
+        public int Number(string text, int seconds = 30) => Number(WaitFor(text, seconds), text);
+
         /// <summary>The number the screen shows on the tappable element whose line holds the text.</summary>
-        public int Number(string text, int seconds = 30)
+        internal static int Number(string screen, string text)
         {
-            var screen = WaitFor(text, seconds);
             var line = screen.Split('\n').First(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"));
             return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
         }

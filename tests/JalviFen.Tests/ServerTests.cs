@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using JalviFen.Servers;
 using Xunit;
@@ -123,8 +122,7 @@ namespace JalviFen.Tests
             var servers = StandIns.Start(Path.Combine(app.DataFolder, page));
             var screen = Open(page);
             Assert.Contains("Submit (disabled)", screen);
-            var entry = screen.Split('\n').First(l => l.Contains("entry:"));
-            app.Screen.Type(int.Parse(Regex.Match(entry, @"\[(\d+)\]").Groups[1].Value), "ann@example.org");
+            app.Screen.Type(PhoneRun.Number(screen, "entry:"), "ann@example.org");
             app.Screen.Tap("Submit");
             app.Screen.WaitFor("Success", Deadline);
             return servers;
