@@ -40,7 +40,7 @@ namespace JalviFen.Core.Pages.V3
 
         void NeedSupportClicked(object sender, System.EventArgs e)
         {
-            Launcher.OpenAsync($"mailto:{"support@vendor.example"}");
+            Launcher.OpenAsync("mailto:support@vendor.example");
         }
 
         void BTPermissionsButtonClicked(object sender, System.EventArgs e)

@@ -62,7 +62,7 @@ namespace JalviFen.Core.Pages.V3
             BackButtonTap.IsVisible = true;
 
             string text = EmailEntry.Text ?? string.Empty;
-            InvalidEmailWarning.IsVisible = ((!text.Contains("@") || !text.Contains(".") || (text).Length < 5)) && !string.IsNullOrEmpty(text);
+            InvalidEmailWarning.IsVisible = (!text.Contains("@") || !text.Contains(".") || text.Length < 5) && !string.IsNullOrEmpty(text);
 
         }
 
@@ -70,7 +70,7 @@ namespace JalviFen.Core.Pages.V3
         {
             string text = EmailEntry.Text ?? string.Empty;
             // Plausibility only: needs '@', '.' and at least 5 characters, in any order.
-            bool valid = text.Contains("@") && text.Contains(".") && !((text).Length < 5);
+            bool valid = text.Contains("@") && text.Contains(".") && !(text.Length < 5);
             SubmitButton.IsEnabled = valid;
             DisabledButton.IsVisible = !valid;
         }        
