@@ -319,7 +319,7 @@ namespace JalviFen.Modules
             _cancellationTokenSource = new CancellationTokenSource();
             // Index 2 is the flags byte. The length check above (Length <= 2 returns false)
             // ensures it exists.
-            var prirozoByte = advertisementData.Data[2];
+            var prirozoByte = advertisementData.Data[PrirozoAdvertisingDataFlagsByte];
 
             this.ConnectedPrirozoHasNightLight = (prirozoByte & PrirozoAdvertisingDataNightLightBit) == PrirozoAdvertisingDataNightLightBit;
 
@@ -955,8 +955,8 @@ namespace JalviFen.Modules
             }
             switch (e.Characteristic.Value[0])
             {
-            case 0x01:
-            case 0x02:
+            case (byte)BluegigaResponseCommand.SendOnSchedule:
+            case (byte)BluegigaResponseCommand.SendOffSchedule:
                 // Firmware V4 and older use the plain layout: a mask and seven offsets from byte
                 // 1, 16 bytes in all. Newer firmware adds a timer number in front and three
                 // setting bytes after, 20 bytes in all.
@@ -1022,7 +1022,7 @@ namespace JalviFen.Modules
                 }
                 break;
 
-            case 0x03:
+            case (byte)BluegigaResponseCommand.SendFadeSettings:
                 // Old fade frames are 11 bytes: an enable byte and a 4-byte time, twice. Newer
                 // frames are four 4-byte uints, 17 bytes with the type byte.
                 if (this.FirmwareVersion <= FirmwareVersions.V4) {
@@ -1103,7 +1103,7 @@ namespace JalviFen.Modules
                 this.TemperatureUpdate?.Invoke(sender, this.TemperatureResponseFrame);
                 break;
 
-            case 0x07:
+            case (byte)BluegigaResponseCommand.SendOTAIndex:
                 if (e.Characteristic.Value.Length < 3) break;
                 // The device's 2-byte packet index lets the update resume from the last packet it
                 // acknowledged.
