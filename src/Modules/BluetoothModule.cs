@@ -327,7 +327,7 @@ namespace JalviFen.Modules
             // one lower than the enum value. Example: flags byte 0x14 >> 2 = 5, so the cast
             // receives 6.
             var versionByte = prirozoByte >> 2;
-            this.FirmwareVersion = (FirmwareVersions)Convert.ToInt32(1 + versionByte);
+            this.FirmwareVersion = (FirmwareVersions)(1 + versionByte);
             this.connectedPrirozoPassword = password;
             // The order of these name checks matters. The first identifier found decides the
             // product, and the plain original identifier is checked last as the fallback.
@@ -565,8 +565,8 @@ namespace JalviFen.Modules
         public void WriteProSchedule(int TimerNumber, List<bool> ProStartMask, List<bool> ProStopMask, List<ushort> ProStartTimers, List<ushort> ProStopTimers, int OnVolume, int OnTempThreshold, int OnFanSpeed, int OffWakeupMinutes, int OffTempThreshold, int OffFanSpeed)
         {
             // Both masks share TimerNumber. The on command is queued before the off command.
-            var startProMask = ConvertBoolsToByte(ProStartMask.Select(x => (bool) x));
-            var stopProMask = ConvertBoolsToByte(ProStopMask.Select(x => (bool)x));
+            var startProMask = ConvertBoolsToByte(ProStartMask);
+            var stopProMask = ConvertBoolsToByte(ProStopMask);
             WriteProOnOffTimersCommand(BluegigaCommand.SetOnTimers, TimerNumber, startProMask, ProStartTimers, OnVolume, OnTempThreshold, OnFanSpeed);
             WriteProOnOffTimersCommand(BluegigaCommand.SetOffTimers, TimerNumber, stopProMask, ProStopTimers, OffWakeupMinutes, OffTempThreshold, OffFanSpeed);
         }
@@ -638,10 +638,10 @@ namespace JalviFen.Modules
             }
             else //Send a command with 0 if disabled
             {
-                Buffer.BlockCopy(BitConverter.GetBytes((int)0), 0, writeData, 0, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes((int)0), 0, writeData, 4, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes((int)0), 0, writeData, 8, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes((int)0), 0, writeData, 12, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(0), 0, writeData, 0, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(0), 0, writeData, 4, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(0), 0, writeData, 8, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(0), 0, writeData, 12, 4);
             }
             WriteCommandCharacteristic(command, writeData);
         }
