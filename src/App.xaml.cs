@@ -57,9 +57,8 @@ namespace JalviFen
             SetLocale();
             InitializeComponent();
 
-            //Config variable for different customer skins etc
-            JalviFen.Core.WhiteLabelingConfig WhiteLabelConfig = JalviFen.Core.WhiteLabelingConfig.Instance;
-            WhiteLabelConfig.Init();
+            //Config for different customer skins etc
+            JalviFen.Core.WhiteLabelingConfig.Instance.Init();
 
             TryConnecting = false;
             ClosingTime = false;

@@ -906,9 +906,7 @@ namespace JalviFen.Modules
                 // changes.
                 if ((passwordAccept & 0x01) == 0) // Check for password accept flag
                 {
-                    byte[] connectedPasswordArray = new byte[8];
-                    connectedPasswordArray = BitConverter.GetBytes(connectedPrirozoPassword);
-                    WriteCommandCharacteristic(BluegigaCommand.Password, connectedPasswordArray);
+                    WriteCommandCharacteristic(BluegigaCommand.Password, BitConverter.GetBytes(connectedPrirozoPassword));
                     return;
                 }
                 // A unit is added to the coupled list only the first time its password is
