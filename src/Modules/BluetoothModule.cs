@@ -319,7 +319,7 @@ namespace JalviFen.Modules
             _cancellationTokenSource = new CancellationTokenSource();
             // Index 2 is the flags byte. The length check above (Length <= 2 returns false)
             // ensures it exists.
-            var prirozoByte = advertisementData.Data[2];
+            var prirozoByte = advertisementData.Data[PrirozoAdvertisingDataFlagsByte];
 
             this.ConnectedPrirozoHasNightLight = (prirozoByte & PrirozoAdvertisingDataNightLightBit) == PrirozoAdvertisingDataNightLightBit;
 
@@ -327,7 +327,7 @@ namespace JalviFen.Modules
             // one lower than the enum value. Example: flags byte 0x14 >> 2 = 5, so the cast
             // receives 6.
             var versionByte = prirozoByte >> 2;
-            this.FirmwareVersion = (FirmwareVersions)Convert.ToInt32(1 + versionByte);
+            this.FirmwareVersion = (FirmwareVersions)(1 + versionByte);
             this.connectedPrirozoPassword = password;
             // The order of these name checks matters. The first identifier found decides the
             // product, and the plain original identifier is checked last as the fallback.
@@ -565,8 +565,8 @@ namespace JalviFen.Modules
         public void WriteProSchedule(int TimerNumber, List<bool> ProStartMask, List<bool> ProStopMask, List<ushort> ProStartTimers, List<ushort> ProStopTimers, int OnVolume, int OnTempThreshold, int OnFanSpeed, int OffWakeupMinutes, int OffTempThreshold, int OffFanSpeed)
         {
             // Both masks share TimerNumber. The on command is queued before the off command.
-            var startProMask = ConvertBoolsToByte(ProStartMask.Select(x => (bool) x));
-            var stopProMask = ConvertBoolsToByte(ProStopMask.Select(x => (bool)x));
+            var startProMask = ConvertBoolsToByte(ProStartMask);
+            var stopProMask = ConvertBoolsToByte(ProStopMask);
             WriteProOnOffTimersCommand(BluegigaCommand.SetOnTimers, TimerNumber, startProMask, ProStartTimers, OnVolume, OnTempThreshold, OnFanSpeed);
             WriteProOnOffTimersCommand(BluegigaCommand.SetOffTimers, TimerNumber, stopProMask, ProStopTimers, OffWakeupMinutes, OffTempThreshold, OffFanSpeed);
         }
@@ -638,10 +638,10 @@ namespace JalviFen.Modules
             }
             else //Send a command with 0 if disabled
             {
-                Buffer.BlockCopy(BitConverter.GetBytes((int)0), 0, writeData, 0, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes((int)0), 0, writeData, 4, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes((int)0), 0, writeData, 8, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes((int)0), 0, writeData, 12, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(0), 0, writeData, 0, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(0), 0, writeData, 4, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(0), 0, writeData, 8, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(0), 0, writeData, 12, 4);
             }
             WriteCommandCharacteristic(command, writeData);
         }
@@ -906,9 +906,7 @@ namespace JalviFen.Modules
                 // changes.
                 if ((passwordAccept & 0x01) == 0) // Check for password accept flag
                 {
-                    byte[] connectedPasswordArray = new byte[8];
-                    connectedPasswordArray = BitConverter.GetBytes(connectedPrirozoPassword);
-                    WriteCommandCharacteristic(BluegigaCommand.Password, connectedPasswordArray);
+                    WriteCommandCharacteristic(BluegigaCommand.Password, BitConverter.GetBytes(connectedPrirozoPassword));
                     return;
                 }
                 // A unit is added to the coupled list only the first time its password is
@@ -955,8 +953,8 @@ namespace JalviFen.Modules
             }
             switch (e.Characteristic.Value[0])
             {
-            case 0x01:
-            case 0x02:
+            case (byte)BluegigaResponseCommand.SendOnSchedule:
+            case (byte)BluegigaResponseCommand.SendOffSchedule:
                 // Firmware V4 and older use the plain layout: a mask and seven offsets from byte
                 // 1, 16 bytes in all. Newer firmware adds a timer number in front and three
                 // setting bytes after, 20 bytes in all.
@@ -1022,7 +1020,7 @@ namespace JalviFen.Modules
                 }
                 break;
 
-            case 0x03:
+            case (byte)BluegigaResponseCommand.SendFadeSettings:
                 // Old fade frames are 11 bytes: an enable byte and a 4-byte time, twice. Newer
                 // frames are four 4-byte uints, 17 bytes with the type byte.
                 if (this.FirmwareVersion <= FirmwareVersions.V4) {
@@ -1103,7 +1101,7 @@ namespace JalviFen.Modules
                 this.TemperatureUpdate?.Invoke(sender, this.TemperatureResponseFrame);
                 break;
 
-            case 0x07:
+            case (byte)BluegigaResponseCommand.SendOTAIndex:
                 if (e.Characteristic.Value.Length < 3) break;
                 // The device's 2-byte packet index lets the update resume from the last packet it
                 // acknowledged.
