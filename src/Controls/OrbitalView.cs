@@ -109,23 +109,23 @@ namespace JalviFen.Controls
         /// </summary>
         private static void OnPlanetImageChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var timerSelectButton = bindable as OrbitalView;
+            var orbitalView = bindable as OrbitalView;
 
-            if (timerSelectButton == null)
+            if (orbitalView == null)
             {
                 return;
             }
 
-            if (timerSelectButton.planet == null)
+            if (orbitalView.planet == null)
             {
-                timerSelectButton.planet = new Image()
+                orbitalView.planet = new Image()
                 {
                     Source = (ImageSource)newValue
                 };
 
                 // The planet is a Height by Height square at the top, centred horizontally. A 300
                 // by 100 parent puts it at x 100 with size 100.
-                timerSelectButton.Children.Add(timerSelectButton.planet,
+                orbitalView.Children.Add(orbitalView.planet,
                     Constraint.RelativeToParent( parent =>
                     {
                         return parent.Width / 2 - parent.Height / 2;
@@ -138,7 +138,7 @@ namespace JalviFen.Controls
                 return;
             }
 
-            timerSelectButton.planet.Source = (ImageSource)newValue;
+            orbitalView.planet.Source = (ImageSource)newValue;
         }
 
         private static void OnMoonImageChanged(BindableObject bindable, object oldValue, object newValue)

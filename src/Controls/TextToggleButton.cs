@@ -34,12 +34,12 @@ namespace JalviFen.Controls
         /// </summary>
         private static void OnIsCheckedChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var timerSelectButton = bindable as TextToggleButton;
+            var textToggleButton = bindable as TextToggleButton;
 
-            if (timerSelectButton != null)
+            if (textToggleButton != null)
             {
                 bool isChecked = (bool)newValue;
-                timerSelectButton.Text = isChecked ? timerSelectButton.OnText : timerSelectButton.OffText;
+                textToggleButton.Text = isChecked ? textToggleButton.OnText : textToggleButton.OffText;
             }
         }
 
@@ -49,11 +49,11 @@ namespace JalviFen.Controls
         /// </summary>
         private static void OnTextChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var timerSelectButton = bindable as TextToggleButton;
+            var textToggleButton = bindable as TextToggleButton;
 
-            if (timerSelectButton != null)
+            if (textToggleButton != null)
             {
-                timerSelectButton.Text = timerSelectButton.IsChecked ? timerSelectButton.OnText : timerSelectButton.OffText;
+                textToggleButton.Text = textToggleButton.IsChecked ? textToggleButton.OnText : textToggleButton.OffText;
             }
         }
 

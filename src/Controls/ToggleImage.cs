@@ -30,12 +30,12 @@ namespace JalviFen.Controls
 
         private static void OnIsCheckedChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var timerSelectButton = bindable as ToggleImage;
+            var toggleImage = bindable as ToggleImage;
 
-            if (timerSelectButton != null)
+            if (toggleImage != null)
             {
                 bool isChecked = (bool)newValue;
-                timerSelectButton.Source = isChecked ? timerSelectButton.OnImage : timerSelectButton.OffImage;
+                toggleImage.Source = isChecked ? toggleImage.OnImage : toggleImage.OffImage;
             }
         }
 
@@ -45,11 +45,11 @@ namespace JalviFen.Controls
         /// </summary>
         private static void OnImageChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var timerSelectButton = bindable as ToggleImage;
+            var toggleImage = bindable as ToggleImage;
 
-            if (timerSelectButton != null)
+            if (toggleImage != null)
             {
-                timerSelectButton.Source = timerSelectButton.IsChecked ? timerSelectButton.OnImage : timerSelectButton.OffImage;
+                toggleImage.Source = toggleImage.IsChecked ? toggleImage.OnImage : toggleImage.OffImage;
             }
         }
 
