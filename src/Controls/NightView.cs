@@ -99,10 +99,8 @@ namespace JalviFen.Controls
         /// </summary>
         private static void NightNameUpdated(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable as NightView is NightView)
+            if (bindable is NightView view)
             {
-                var view = bindable as NightView;
-
                 // Only do things if the layout items are all initialized before this method is called.
                 if (view != null && view.headerLabel != null)
                 {
@@ -117,10 +115,8 @@ namespace JalviFen.Controls
 
         private static void BodyTextUpdated(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable as NightView is NightView)
+            if (bindable is NightView view)
             {
-                var view = bindable as NightView;
-
                 // Only do things if the layout items are all initialized before this method is called.
                 if (view != null && view.bodyLabel != null)
                 {
@@ -135,10 +131,8 @@ namespace JalviFen.Controls
         /// </summary>
         private static void CommandChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable as NightView is NightView)
+            if (bindable is NightView view)
             {
-                var view = bindable as NightView;
-
                 // Only do things if the layout items are all initialized before this method is called.
                 if (view != null && view.deleteButton != null)
                 {

@@ -115,11 +115,10 @@ BindableProperty.Create(propertyName: "InactiveImage3", typeof(ImageSource), typ
         /// </summary>
         private static void OnNightlightStateChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if(bindable as NightlightImageButton is NightlightImageButton nightLight)
+            if (bindable is NightlightImageButton nightLight)
             {
-                var nightlightButton = nightLight as NightlightImageButton;
                 var nightlightState = (LightState)newValue;
-                nightLight.Source = nightLight.SelectImage(nightlightButton, nightLight.IsActive, nightlightState);
+                nightLight.Source = nightLight.SelectImage(nightLight, nightLight.IsActive, nightlightState);
             }
         }
 
@@ -129,20 +128,18 @@ BindableProperty.Create(propertyName: "InactiveImage3", typeof(ImageSource), typ
         /// </summary>
         private static void OnIsActiveChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable as NightlightImageButton is NightlightImageButton nightLight)
+            if (bindable is NightlightImageButton nightLight)
             {
-                var nightlightButton = nightLight as NightlightImageButton;
                 var isActive = (bool)newValue;
-                nightLight.Source = nightLight.SelectImage(nightlightButton, isActive, nightLight.NightlightState);
+                nightLight.Source = nightLight.SelectImage(nightLight, isActive, nightLight.NightlightState);
             }
         }
 
         private static void OnImageChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable as NightlightImageButton is NightlightImageButton nightLight)
+            if (bindable is NightlightImageButton nightLight)
             {
-                var nightlightButton = nightLight as NightlightImageButton;
-                nightLight.Source = nightLight.SelectImage(nightlightButton, nightLight.IsActive, nightLight.NightlightState);
+                nightLight.Source = nightLight.SelectImage(nightLight, nightLight.IsActive, nightLight.NightlightState);
             }
         }
 

@@ -81,9 +81,8 @@ namespace JalviFen.Controls
         /// </summary>
         private static void OnNightlightStateChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable as NightlightImageSelector is NightlightImageSelector nightlightSelector)
+            if (bindable is NightlightImageSelector nightLight)
             {
-                var nightLight = nightlightSelector as NightlightImageSelector;
                 var nightlightState = (LightState)newValue;
                 nightLight.Source = nightLight.SelectImage(nightLight, nightlightState);
             }
@@ -91,9 +90,8 @@ namespace JalviFen.Controls
 
         private static void OnImageChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable as NightlightImageSelector is NightlightImageSelector nightlightSelector)
+            if (bindable is NightlightImageSelector nightLight)
             {
-                var nightLight = nightlightSelector as NightlightImageSelector;
                 nightLight.Source = nightLight.SelectImage(nightLight, nightLight.NightlightState);
             }
         }
