@@ -230,9 +230,9 @@ namespace JalviFen.Core.Controls.V3
                 int oldNumberBar = (int)(((float)oldValue - 26f)/4f);
                 oldNumberBar = oldNumberBar < 0 ? 0 : oldNumberBar;
                 // Clamping to 16 keeps every index below DisplayBars.Count.
-                oldNumberBar = oldNumberBar > 16 ? 16 : oldNumberBar;
+                oldNumberBar = oldNumberBar > totalBars ? totalBars : oldNumberBar;
                 newNumberBar = newNumberBar < 0 ? 0 : newNumberBar;
-                newNumberBar = newNumberBar > 16 ? 16 : newNumberBar;
+                newNumberBar = newNumberBar > totalBars ? totalBars : newNumberBar;
 
                 // Rising: every lit bar up to the new count is replaced, not only the newly lit
                 // ones. An unchanged count touches nothing.
@@ -243,11 +243,11 @@ namespace JalviFen.Core.Controls.V3
                         // Colour follows the column: columns up to 16 (bars 0–5) are white,
                         // columns below 31 (bars 6–9) are yellow, and columns from 31 on (bars
                         // 10–15) are red.
-                        int colorColumnPosition = 1 + i * (1 + middleSpaceColumns);
+                        int colorColumnPosition = leadingSpaceColumns + i * (1 + middleSpaceColumns);
                         // A bar is swapped by removing the old image and adding the new one in the
                         // same column. This keeps DisplayBars[i] equal to the child shown there.
                         control.Children.Remove(control.DisplayBars[i]);
-                        if (colorColumnPosition <= 16) //White
+                        if (colorColumnPosition <= whiteDotsColumn) //White
                         {
                             control.DisplayBars[i] = new Image { Source = "dBLevelWhite.png", WidthRequest = dBlevelWidht, HeightRequest = dBlevelHeight, HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill, Scale = scaleFactor };
                         }
@@ -267,7 +267,7 @@ namespace JalviFen.Core.Controls.V3
                     // lower bars are assumed to already show their colour.
                     for (int i = oldNumberBar - 1; i >= newNumberBar; i--)
                     {
-                        int colorColumnPosition = 1 + i * (1 + middleSpaceColumns);
+                        int colorColumnPosition = leadingSpaceColumns + i * (1 + middleSpaceColumns);
                         control.Children.Remove(control.DisplayBars[i]);
                         control.DisplayBars[i] = new Image { Source = "dBLevelGray.png", WidthRequest = dBlevelWidht, HeightRequest = dBlevelHeight, HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill, Scale = scaleFactor };
                         control.Children.Add(control.DisplayBars[i], colorColumnPosition, 0);
