@@ -58,7 +58,7 @@ namespace JalviFen.Core.Controls.V3
 
             // The negative margins let each dot reach a few units past its cell edge, toward the
             // other dot.
-            Image imageYellow = new Image
+            Image imageWhite = new Image
             {
                 Source = "dBCircleWhite.png",
                 VerticalOptions = LayoutOptions.EndAndExpand,
@@ -71,7 +71,7 @@ namespace JalviFen.Core.Controls.V3
                 VerticalOptions = LayoutOptions.EndAndExpand,
                 Margin = new Thickness(-3, 0, 0, 0),
             };
-            Children.Add(imageYellow, 15, 0);
+            Children.Add(imageWhite, 15, 0);
             Children.Add(imageRed, 29, 0);
         }
     }

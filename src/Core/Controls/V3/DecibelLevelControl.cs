@@ -178,22 +178,22 @@ namespace JalviFen.Core.Controls.V3
             SetColumnSpan(label70, 7);
             SetColumnSpan(labeldB, 7);
 
-            int i2 = 0;
+            int barIndex = 0;
             // Visits columns 1, 4, 7, ..., 46, which gives 16 bars, so DisplayBars index i matches
             // column 1 + 3i.
             for (int i = leadingSpaceColumns; i < totalColumns; i += 1 + middleSpaceColumns)
             {
                 
-                if (i2 == 0)
+                if (barIndex == 0)
                 {
                     DisplayBars.Add(new Image { Source = "dBLevelWhite.png", WidthRequest = dBlevelWidht, HeightRequest = dBlevelHeight, HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill, Scale = scaleFactor });
                 } else
                 {
                     DisplayBars.Add(new Image { Source = "dBLevelGray.png", WidthRequest = dBlevelWidht, HeightRequest = dBlevelHeight, HorizontalOptions = LayoutOptions.Fill, VerticalOptions = LayoutOptions.Fill, Scale = scaleFactor });
                 }
-                Children.Add(DisplayBars[i2], i, 0);
+                Children.Add(DisplayBars[barIndex], i, 0);
                 
-                i2++;
+                barIndex++;
             }
         }
 
