@@ -38,7 +38,7 @@ namespace JalviFen.Controls
         /// <summary>
         /// Requests the entry start.
         /// </summary>
-        public new void RequestEntryStart()
+        public void RequestEntryStart()
         {
             // Unfocusing first makes Focus take effect even when the picker already has focus, so
             // the picker reopens.
