@@ -635,7 +635,7 @@ namespace JalviFen.Core.ViewModels.V3
             {
 
             }
-            await Task.Delay(MaxAutoTemp);
+            await Task.Delay(100);
         }
 
         public async Task SaveTimersBluetooth()
@@ -660,7 +660,7 @@ namespace JalviFen.Core.ViewModels.V3
                 BluetoothModule.WriteSchedule(Timers.ToNights(true));
 
 
-                await Task.Delay(MaxAutoTemp);
+                await Task.Delay(100);
             }
             catch (Exception ex)
             {
@@ -1374,7 +1374,7 @@ namespace JalviFen.Core.ViewModels.V3
 
                 BluetoothModule.ForgetCoupledPrirozo(prirozo.Id);
 
-                await Task.Delay(BrightnessMed);
+                await Task.Delay(50);
 
                 // After forgetting a device, the app goes to the machine list if any coupled
                 // devices remain, or to the start screen if none remain.
@@ -3194,13 +3194,12 @@ namespace JalviFen.Core.ViewModels.V3
                 }
                 else if (NightLightState == LightState.Low)
                 {
-                    // MinAutoTemp and MaxAutoTemp are 60 and 100 here. They equal BrightnessMed +
-                    // 10 and BrightnessHigh + 10, so they act as the second brightness byte.
-                    BluetoothModule.WriteNightlightCommand(true, BrightnessMed, (MinAutoTemp));
+                    // The second brightness byte is the level plus 10, as in WriteNightLight.
+                    BluetoothModule.WriteNightlightCommand(true, BrightnessMed, 60);
                 }
                 else if (NightLightState == LightState.Medium)
                 {
-                    BluetoothModule.WriteNightlightCommand(true, BrightnessHigh, (MaxAutoTemp));
+                    BluetoothModule.WriteNightlightCommand(true, BrightnessHigh, 100);
                 }
                 else if (NightLightState == LightState.NightMode)
                 {
@@ -3217,7 +3216,7 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 if (NightLightState == LightState.High)
                 {
-                    BluetoothModule.WriteNightlightCommand(true, BrightnessMed, (MinAutoTemp));
+                    BluetoothModule.WriteNightlightCommand(true, BrightnessMed, 60);
                 }
                 else if (NightLightState == LightState.Medium)
                 {
@@ -4022,8 +4021,7 @@ namespace JalviFen.Core.ViewModels.V3
             if (FanEnabled || AutoTempEnabled)
             {
                 // FanSpeed goes up in tens, and at 90 or less the next step reaches at most 100.
-                // BrightnessHigh is only used as the number 90.
-                if (FanSpeed <= BrightnessHigh)
+                if (FanSpeed <= 90)
                 {
 
                     BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.FanSpeed, (byte)(FanSpeed + 10));
@@ -4047,16 +4045,15 @@ namespace JalviFen.Core.ViewModels.V3
         {
             if (AutoTempEnabled)
             {
-                // At 20 or more, one step down leaves at least 10. BrightnessLow is only used as
-                // the number 20.
-                if (FanSpeed >= BrightnessLow)
+                // At 20 or more, one step down leaves at least 10.
+                if (FanSpeed >= 20)
                 {
                     BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.FanSpeed, (byte)(FanSpeed - 10));
                 }
             }
             if (FanEnabled && !AutoTempEnabled)
             {
-                if (FanSpeed >= BrightnessLow)
+                if (FanSpeed >= 20)
                 {
                     BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.FanSpeed, (byte)(FanSpeed - 10));
                 }
@@ -4075,7 +4072,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             if (MotorEnabled)
             {
-                if (MotorSpeed <= BrightnessHigh)
+                if (MotorSpeed <= 90)
                 {
                     BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.MotorSpeed, (byte)(MotorSpeed + 10));
                 }
@@ -4097,7 +4094,7 @@ namespace JalviFen.Core.ViewModels.V3
         private void WhiteNoiseDown()
         {
             // Same floor of 10 for the white-noise speed.
-            if (MotorSpeed >= BrightnessLow && MotorEnabled)
+            if (MotorSpeed >= 20 && MotorEnabled)
             {
                 BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.MotorSpeed, (byte)(MotorSpeed - 10));
             }
