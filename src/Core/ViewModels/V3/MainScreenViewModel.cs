@@ -2999,7 +2999,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             // The device reports night mode as nightlight mode enabled with brightness 0. That
             // check must come before the brightness thresholds.
-            if (IsNightLightModeEnabled && Brightness == 0)
+            if (IsNightLightModeEnabled && Brightness == BrightnessOff)
             {
                 NightLightState = LightState.NightMode;
                 IsNightMode = true;
@@ -3036,7 +3036,7 @@ namespace JalviFen.Core.ViewModels.V3
 
         private void ReadNightLight(bool IsNightLightOn, int Brightness, bool IsNightLightModeEnabled)
         {
-            if (IsNightLightModeEnabled && Brightness == 0)
+            if (IsNightLightModeEnabled && Brightness == BrightnessOff)
             {
                 NightLightState = LightState.NightMode;
                 LightLabel = "Night Mode";
@@ -3082,7 +3082,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             if (obj is LightState lightState)
             {
-                int brightness = 0;
+                int brightness = BrightnessOff;
 
                 var nightLightOn = true;
 
@@ -3125,7 +3125,7 @@ namespace JalviFen.Core.ViewModels.V3
 
                 // The second brightness byte is the level plus 10 (Low 20 → 30), matching the
                 // literal pairs used in the toggle and step methods. Off sends 0, 0.
-                BluetoothModule.WriteNightlightCommand(nightLightOn, (byte)brightness, (byte)(brightness == 0 ? brightness : brightness + 10));
+                BluetoothModule.WriteNightlightCommand(nightLightOn, (byte)brightness, (byte)(brightness == BrightnessOff ? brightness : brightness + 10));
 
             }
         }
@@ -3167,7 +3167,7 @@ namespace JalviFen.Core.ViewModels.V3
                 {
                     BluetoothModule.WriteNightlightCommand(false, CurrentLightlevel, CurrentLightlevel);
                 }
-                else if (!IsLightEnabled && CurrentLightlevel == 0)
+                else if (!IsLightEnabled && CurrentLightlevel == BrightnessOff)
                 {
                     BluetoothModule.WriteNightlightCommand(true, BrightnessLow, 30);
                 }
@@ -3188,7 +3188,7 @@ namespace JalviFen.Core.ViewModels.V3
             }
             else
             {
-                if (NightLightState == 0)
+                if (NightLightState == LightState.Off)
                 {
                     BluetoothModule.WriteNightlightCommand(true, BrightnessLow, 30);
                 }
