@@ -91,7 +91,7 @@ namespace JalviFen.Core.ViewModels.V3
         private LightState _nightLightState;
 
         private ObservableCollection<DisplayPrirozo> _displaySnoozes;
-        private ObservableCollection<DisplayPrirozo> _snoozes = new ObservableCollection<DisplayPrirozo>();
+        private ObservableCollection<DisplayPrirozo> _expanderSnoozes = new ObservableCollection<DisplayPrirozo>();
         private int _dBRowHeight = 40;
         
         private bool _isInit = true;
@@ -1152,9 +1152,9 @@ namespace JalviFen.Core.ViewModels.V3
         public ICommand ForceUpdateSizeCommand { get; set; }
 
 
-        public ICommand ExpanderTappedCommand => new Command(ExpanderMet);
+        public ICommand ExpanderTappedCommand => new Command(ExpanderTapped);
 
-        private async void ExpanderMet()
+        private async void ExpanderTapped()
         {
             foreach (var s in ExpanderSnoozes) { s.IsOptionsVisible = false; }
 
@@ -2460,10 +2460,10 @@ namespace JalviFen.Core.ViewModels.V3
 
         public ObservableCollection<DisplayPrirozo> ExpanderSnoozes
         {
-            get => _snoozes;
+            get => _expanderSnoozes;
             set
             {
-                SetProperty(ref _snoozes, value);
+                SetProperty(ref _expanderSnoozes, value);
             }
         }
 
@@ -3771,9 +3771,9 @@ namespace JalviFen.Core.ViewModels.V3
             }
         }
 
-        public ICommand TimerSoundCommand => new Command(ToggleSoundTemp);
+        public ICommand TimerSoundCommand => new Command(ToggleTimerSound);
 
-        public void ToggleSoundTemp()
+        public void ToggleTimerSound()
         {
             TimerSoundEnabled = !TimerSoundEnabled;
             if (TimerSoundEnabled)
@@ -3801,7 +3801,7 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 if (TimerSoundEnabled)
                 {
-                    ToggleSoundTemp();
+                    ToggleTimerSound();
                 }
             }
         }
@@ -3819,7 +3819,7 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 if (!TimerSoundEnabled)
                 {
-                    ToggleSoundTemp();
+                    ToggleTimerSound();
                 }
             }
         }
