@@ -1228,13 +1228,12 @@ namespace JalviFen.Core.ViewModels.V3
             // The argument is a dynamic holder: OriginalValue is the anchor view and
             // AdditionalValue is the device Guid.
             dynamic target = obj;
-            var test = target.OriginalValue;
-            var test2 = target.AdditionalValue;
-            var Id = (Guid)test2;
+            var anchor = target.OriginalValue;
+            var Id = (Guid)target.AdditionalValue;
             Analytics.TrackEvent($"Execute Show Options on My Machines");
             var options = new MyDevicePopup
             {
-                Anchor = test as View
+                Anchor = anchor as View
             };
 
             var result = await App.Current.MainPage.Navigation.ShowPopupAsync(options);

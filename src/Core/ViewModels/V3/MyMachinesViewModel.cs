@@ -224,27 +224,25 @@ namespace JalviFen.Core.ViewModels.V3
 
         private async Task ExecuteShowOptions(object obj)
         {
-            dynamic box = obj;
-            var box2 = box.OriginalValue;
-            var box3 = box.AdditionalValue;
-            Guid Id = (Guid)box3;
+            dynamic target = obj;
+            var anchor = target.OriginalValue;
+            Guid Id = (Guid)target.AdditionalValue;
         
             Analytics.TrackEvent("Execute Show Options on My Machines");
 
             MyDevicePopup myDevicePopup = new MyDevicePopup();
-            myDevicePopup.Anchor = box2 as View;
+            myDevicePopup.Anchor = anchor as View;
             var result = await Application.Current.MainPage.Navigation.ShowPopupAsync(myDevicePopup);
             if (result is int choice) { 
             
                 if (choice == 1)
                 {                   
                     RenameDevicePopup renameDevicePopup = new RenameDevicePopup(DisplaySnoozes.Where(x => x.Id == Id).FirstOrDefault().Name);
-                    var result2 = await Application.Current.MainPage.Navigation.ShowPopupAsync(renameDevicePopup);
-                    var result3 = result2 as string;
-                    if (result3 is not null and String)
+                    var newName = await Application.Current.MainPage.Navigation.ShowPopupAsync(renameDevicePopup) as string;
+                    if (newName is not null)
                     {
-                        DisplaySnoozes.Where(x => x.Id == Id).FirstOrDefault().Name = (result3);
-                        await ExecuteRenamePrirozo(Id, result3);
+                        DisplaySnoozes.Where(x => x.Id == Id).FirstOrDefault().Name = newName;
+                        await ExecuteRenamePrirozo(Id, newName);
                     }
                 }
 
