@@ -2187,7 +2187,7 @@ namespace JalviFen.Core.ViewModels.V3
                 StopTimeDisplay = timestamp.ToString("h:mm tt");
                 // Progress is the remaining time as a percent of the set duration. For example,
                 // 1800 s left of a 1 h 0 m timer gives 50.
-                ProgressMeter = (int)((float)((100 * e.StatusUpdate.TimeRemaining) / (e.StatusUpdate.TimerHour * 3600f + e.StatusUpdate.TimerMinute * 60f)));
+                ProgressMeter = (int)((100 * e.StatusUpdate.TimeRemaining) / (e.StatusUpdate.TimerHour * 3600f + e.StatusUpdate.TimerMinute * 60f));
 
                 var timeString = string.Empty;
                 var timeString2 = string.Empty;
@@ -3507,7 +3507,7 @@ namespace JalviFen.Core.ViewModels.V3
 
 
                 // Same shift-down delete as DeleteProTimer, using the schedule open in the editor.
-                for (int i = (int)ProTimer.TimerNumber; i < ProTimers.Count() - 1; i++)
+                for (int i = ProTimer.TimerNumber; i < ProTimers.Count() - 1; i++)
                 {
                     BluetoothModule.WriteProSchedule(i, ProTimers[i + 1].StartMask.ToList(), ProTimers[i + 1].StopMask.ToList(), ProTimers[i + 1].StartTimerFrame, ProTimers[i + 1].StopTimerFrame, ProTimers[i + 1].Volume, 0, 0, 0, 0, 0);
                     ProTimers[i] = ProTimers[i + 1];
@@ -3863,7 +3863,7 @@ namespace JalviFen.Core.ViewModels.V3
             ShowDeleteProTimer = false;
 
             // New schedules take the next free slot index, so slots stay contiguous from 0.
-            ProTimer.TimerNumber = (int)ProTimers.Count;
+            ProTimer.TimerNumber = ProTimers.Count;
             ProTimer.TimerName = "Schedule " + (ProTimer.TimerNumber + 1).ToString();
             TimerAirEnabled = false;
             TimerTempEnabled = false;

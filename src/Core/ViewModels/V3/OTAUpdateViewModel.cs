@@ -123,7 +123,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             try
             {
-                FirmwareInfoModel fi_rest = FirmwareUrl.GetFirmwareFromAzure((BluetoothModule.Product).ToString());
+                FirmwareInfoModel fi_rest = FirmwareUrl.GetFirmwareFromAzure(BluetoothModule.Product.ToString());
                 _firmwareURL = fi_rest.SasUrl;
                 _firmwareUpdateVersion = fi_rest.CurrentVersion;
                 _packetSize = fi_rest.PacketSize;
@@ -218,7 +218,7 @@ namespace JalviFen.Core.ViewModels.V3
             while (FirmwareUpdating)
             {
                 await Task.Delay(1000);
-                FirmwareProgress = 100f * ((float)App.OTACount / (float)TotalPacketsRequired);
+                FirmwareProgress = 100f * ((float)App.OTACount / TotalPacketsRequired);
                 UpdatePercentLabel = ((int)Math.Round(FirmwareProgress)).ToString() + " %";
 
                 if (App.OTACount == TotalPacketsRequired)
