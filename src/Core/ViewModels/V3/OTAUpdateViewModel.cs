@@ -123,10 +123,10 @@ namespace JalviFen.Core.ViewModels.V3
         {
             try
             {
-                FirmwareInfoModel fi_rest = FirmwareUrl.GetFirmwareFromAzure(BluetoothModule.Product.ToString());
-                _firmwareURL = fi_rest.SasUrl;
-                _firmwareUpdateVersion = fi_rest.CurrentVersion;
-                _packetSize = fi_rest.PacketSize;
+                FirmwareInfoModel firmwareInfo = FirmwareUrl.GetFirmwareFromAzure(BluetoothModule.Product.ToString());
+                _firmwareURL = firmwareInfo.SasUrl;
+                _firmwareUpdateVersion = firmwareInfo.CurrentVersion;
+                _packetSize = firmwareInfo.PacketSize;
             }
             catch (Exception)
             {
