@@ -17,8 +17,7 @@ namespace JalviFen.Core.ViewModels.V3
         {     
             VersionTracking.Track();
 
-            string currentVersion = VersionTracking.CurrentVersion;
-            CurrentVersion = "Version: " + currentVersion;       
+            CurrentVersion = "Version: " + VersionTracking.CurrentVersion;
         }
         #endregion
 
