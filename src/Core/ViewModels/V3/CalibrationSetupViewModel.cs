@@ -331,7 +331,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             // The handler is removed in OnNavigatedFrom. Without that, each new instance would
             // stack another handler on the shared module.
-            AudioLevelModule.CalibrationFinished += AudioLevelModule_CalibrationFinished; ;
+            AudioLevelModule.CalibrationFinished += AudioLevelModule_CalibrationFinished;
             await AskForMicrophonePermissions();
 
         }

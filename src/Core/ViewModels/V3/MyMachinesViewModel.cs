@@ -254,7 +254,7 @@ namespace JalviFen.Core.ViewModels.V3
                         if (proceed)
                         {
                             await ExecuteDeletePrirozo(Id);
-                        };
+                        }
                     }
                 }
             }
