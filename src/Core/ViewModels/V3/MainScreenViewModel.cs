@@ -91,7 +91,7 @@ namespace JalviFen.Core.ViewModels.V3
         private LightState _nightLightState;
 
         private ObservableCollection<DisplayPrirozo> _displaySnoozes;
-        private ObservableCollection<DisplayPrirozo> _snoozes = new ObservableCollection<DisplayPrirozo>();
+        private ObservableCollection<DisplayPrirozo> _expanderSnoozes = new ObservableCollection<DisplayPrirozo>();
         private int _dBRowHeight = 40;
         
         private bool _isInit = true;
@@ -635,7 +635,7 @@ namespace JalviFen.Core.ViewModels.V3
             {
 
             }
-            await Task.Delay(MaxAutoTemp);
+            await Task.Delay(100);
         }
 
         public async Task SaveTimersBluetooth()
@@ -660,7 +660,7 @@ namespace JalviFen.Core.ViewModels.V3
                 BluetoothModule.WriteSchedule(Timers.ToNights(true));
 
 
-                await Task.Delay(MaxAutoTemp);
+                await Task.Delay(100);
             }
             catch (Exception ex)
             {
@@ -1152,9 +1152,9 @@ namespace JalviFen.Core.ViewModels.V3
         public ICommand ForceUpdateSizeCommand { get; set; }
 
 
-        public ICommand ExpanderTappedCommand => new Command(ExpanderMet);
+        public ICommand ExpanderTappedCommand => new Command(ExpanderTapped);
 
-        private async void ExpanderMet()
+        private async void ExpanderTapped()
         {
             foreach (var s in ExpanderSnoozes) { s.IsOptionsVisible = false; }
 
@@ -1228,13 +1228,12 @@ namespace JalviFen.Core.ViewModels.V3
             // The argument is a dynamic holder: OriginalValue is the anchor view and
             // AdditionalValue is the device Guid.
             dynamic target = obj;
-            var test = target.OriginalValue;
-            var test2 = target.AdditionalValue;
-            var Id = (Guid)test2;
+            var anchor = target.OriginalValue;
+            var Id = (Guid)target.AdditionalValue;
             Analytics.TrackEvent($"Execute Show Options on My Machines");
             var options = new MyDevicePopup
             {
-                Anchor = test as View
+                Anchor = anchor as View
             };
 
             var result = await App.Current.MainPage.Navigation.ShowPopupAsync(options);
@@ -1374,7 +1373,7 @@ namespace JalviFen.Core.ViewModels.V3
 
                 BluetoothModule.ForgetCoupledPrirozo(prirozo.Id);
 
-                await Task.Delay(BrightnessMed);
+                await Task.Delay(50);
 
                 // After forgetting a device, the app goes to the machine list if any coupled
                 // devices remain, or to the start screen if none remain.
@@ -2188,7 +2187,7 @@ namespace JalviFen.Core.ViewModels.V3
                 StopTimeDisplay = timestamp.ToString("h:mm tt");
                 // Progress is the remaining time as a percent of the set duration. For example,
                 // 1800 s left of a 1 h 0 m timer gives 50.
-                ProgressMeter = (int)((float)((100 * e.StatusUpdate.TimeRemaining) / (e.StatusUpdate.TimerHour * 3600f + e.StatusUpdate.TimerMinute * 60f)));
+                ProgressMeter = (int)((100 * e.StatusUpdate.TimeRemaining) / (e.StatusUpdate.TimerHour * 3600f + e.StatusUpdate.TimerMinute * 60f));
 
                 var timeString = string.Empty;
                 var timeString2 = string.Empty;
@@ -2460,10 +2459,10 @@ namespace JalviFen.Core.ViewModels.V3
 
         public ObservableCollection<DisplayPrirozo> ExpanderSnoozes
         {
-            get => _snoozes;
+            get => _expanderSnoozes;
             set
             {
-                SetProperty(ref _snoozes, value);
+                SetProperty(ref _expanderSnoozes, value);
             }
         }
 
@@ -2999,7 +2998,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             // The device reports night mode as nightlight mode enabled with brightness 0. That
             // check must come before the brightness thresholds.
-            if (IsNightLightModeEnabled && Brightness == 0)
+            if (IsNightLightModeEnabled && Brightness == BrightnessOff)
             {
                 NightLightState = LightState.NightMode;
                 IsNightMode = true;
@@ -3036,7 +3035,7 @@ namespace JalviFen.Core.ViewModels.V3
 
         private void ReadNightLight(bool IsNightLightOn, int Brightness, bool IsNightLightModeEnabled)
         {
-            if (IsNightLightModeEnabled && Brightness == 0)
+            if (IsNightLightModeEnabled && Brightness == BrightnessOff)
             {
                 NightLightState = LightState.NightMode;
                 LightLabel = "Night Mode";
@@ -3082,7 +3081,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             if (obj is LightState lightState)
             {
-                int brightness = 0;
+                int brightness = BrightnessOff;
 
                 var nightLightOn = true;
 
@@ -3125,7 +3124,7 @@ namespace JalviFen.Core.ViewModels.V3
 
                 // The second brightness byte is the level plus 10 (Low 20 → 30), matching the
                 // literal pairs used in the toggle and step methods. Off sends 0, 0.
-                BluetoothModule.WriteNightlightCommand(nightLightOn, (byte)brightness, (byte)(brightness == 0 ? brightness : brightness + 10));
+                BluetoothModule.WriteNightlightCommand(nightLightOn, (byte)brightness, (byte)(brightness == BrightnessOff ? brightness : brightness + 10));
 
             }
         }
@@ -3167,7 +3166,7 @@ namespace JalviFen.Core.ViewModels.V3
                 {
                     BluetoothModule.WriteNightlightCommand(false, CurrentLightlevel, CurrentLightlevel);
                 }
-                else if (!IsLightEnabled && CurrentLightlevel == 0)
+                else if (!IsLightEnabled && CurrentLightlevel == BrightnessOff)
                 {
                     BluetoothModule.WriteNightlightCommand(true, BrightnessLow, 30);
                 }
@@ -3188,19 +3187,18 @@ namespace JalviFen.Core.ViewModels.V3
             }
             else
             {
-                if (NightLightState == 0)
+                if (NightLightState == LightState.Off)
                 {
                     BluetoothModule.WriteNightlightCommand(true, BrightnessLow, 30);
                 }
                 else if (NightLightState == LightState.Low)
                 {
-                    // MinAutoTemp and MaxAutoTemp are 60 and 100 here. They equal BrightnessMed +
-                    // 10 and BrightnessHigh + 10, so they act as the second brightness byte.
-                    BluetoothModule.WriteNightlightCommand(true, BrightnessMed, (MinAutoTemp));
+                    // The second brightness byte is the level plus 10, as in WriteNightLight.
+                    BluetoothModule.WriteNightlightCommand(true, BrightnessMed, 60);
                 }
                 else if (NightLightState == LightState.Medium)
                 {
-                    BluetoothModule.WriteNightlightCommand(true, BrightnessHigh, (MaxAutoTemp));
+                    BluetoothModule.WriteNightlightCommand(true, BrightnessHigh, 100);
                 }
                 else if (NightLightState == LightState.NightMode)
                 {
@@ -3217,7 +3215,7 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 if (NightLightState == LightState.High)
                 {
-                    BluetoothModule.WriteNightlightCommand(true, BrightnessMed, (MinAutoTemp));
+                    BluetoothModule.WriteNightlightCommand(true, BrightnessMed, 60);
                 }
                 else if (NightLightState == LightState.Medium)
                 {
@@ -3509,7 +3507,7 @@ namespace JalviFen.Core.ViewModels.V3
 
 
                 // Same shift-down delete as DeleteProTimer, using the schedule open in the editor.
-                for (int i = (int)ProTimer.TimerNumber; i < ProTimers.Count() - 1; i++)
+                for (int i = ProTimer.TimerNumber; i < ProTimers.Count() - 1; i++)
                 {
                     BluetoothModule.WriteProSchedule(i, ProTimers[i + 1].StartMask.ToList(), ProTimers[i + 1].StopMask.ToList(), ProTimers[i + 1].StartTimerFrame, ProTimers[i + 1].StopTimerFrame, ProTimers[i + 1].Volume, 0, 0, 0, 0, 0);
                     ProTimers[i] = ProTimers[i + 1];
@@ -3772,9 +3770,9 @@ namespace JalviFen.Core.ViewModels.V3
             }
         }
 
-        public ICommand TimerSoundCommand => new Command(ToggleSoundTemp);
+        public ICommand TimerSoundCommand => new Command(ToggleTimerSound);
 
-        public void ToggleSoundTemp()
+        public void ToggleTimerSound()
         {
             TimerSoundEnabled = !TimerSoundEnabled;
             if (TimerSoundEnabled)
@@ -3802,7 +3800,7 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 if (TimerSoundEnabled)
                 {
-                    ToggleSoundTemp();
+                    ToggleTimerSound();
                 }
             }
         }
@@ -3820,7 +3818,7 @@ namespace JalviFen.Core.ViewModels.V3
             {
                 if (!TimerSoundEnabled)
                 {
-                    ToggleSoundTemp();
+                    ToggleTimerSound();
                 }
             }
         }
@@ -3865,7 +3863,7 @@ namespace JalviFen.Core.ViewModels.V3
             ShowDeleteProTimer = false;
 
             // New schedules take the next free slot index, so slots stay contiguous from 0.
-            ProTimer.TimerNumber = (int)ProTimers.Count;
+            ProTimer.TimerNumber = ProTimers.Count;
             ProTimer.TimerName = "Schedule " + (ProTimer.TimerNumber + 1).ToString();
             TimerAirEnabled = false;
             TimerTempEnabled = false;
@@ -4022,8 +4020,7 @@ namespace JalviFen.Core.ViewModels.V3
             if (FanEnabled || AutoTempEnabled)
             {
                 // FanSpeed goes up in tens, and at 90 or less the next step reaches at most 100.
-                // BrightnessHigh is only used as the number 90.
-                if (FanSpeed <= BrightnessHigh)
+                if (FanSpeed <= 90)
                 {
 
                     BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.FanSpeed, (byte)(FanSpeed + 10));
@@ -4047,16 +4044,15 @@ namespace JalviFen.Core.ViewModels.V3
         {
             if (AutoTempEnabled)
             {
-                // At 20 or more, one step down leaves at least 10. BrightnessLow is only used as
-                // the number 20.
-                if (FanSpeed >= BrightnessLow)
+                // At 20 or more, one step down leaves at least 10.
+                if (FanSpeed >= 20)
                 {
                     BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.FanSpeed, (byte)(FanSpeed - 10));
                 }
             }
             if (FanEnabled && !AutoTempEnabled)
             {
-                if (FanSpeed >= BrightnessLow)
+                if (FanSpeed >= 20)
                 {
                     BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.FanSpeed, (byte)(FanSpeed - 10));
                 }
@@ -4075,7 +4071,7 @@ namespace JalviFen.Core.ViewModels.V3
         {
             if (MotorEnabled)
             {
-                if (MotorSpeed <= BrightnessHigh)
+                if (MotorSpeed <= 90)
                 {
                     BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.MotorSpeed, (byte)(MotorSpeed + 10));
                 }
@@ -4097,7 +4093,7 @@ namespace JalviFen.Core.ViewModels.V3
         private void WhiteNoiseDown()
         {
             // Same floor of 10 for the white-noise speed.
-            if (MotorSpeed >= BrightnessLow && MotorEnabled)
+            if (MotorSpeed >= 20 && MotorEnabled)
             {
                 BluetoothModule.WriteCommandCharacteristic(BluegigaCommand.MotorSpeed, (byte)(MotorSpeed - 10));
             }
