@@ -39,7 +39,7 @@ namespace JalviFen.Modules
         /// any other product they are 40 and 70. The result is cast to byte, so 7 * MotorScale must
         /// stay at or below 255.
         /// </summary>
-        int MotorScale => BluetoothModule.Product == Products.Button ? 1 : NUMBER_OF_CALIBRATION_SAMPLES;
+        int MotorScale => BluetoothModule.Product == Products.Button ? 1 : 10;
         #endregion
         #region Properties
 
