@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Essentials' AppInfo and VersionTracking: the app's version is its assembly's
-// (JalviFen.Core); the versions run are kept in DataFolder/versions.json.
+// Stand-in for Xamarin.Essentials' VersionTracking: the app's version is its assembly's (JalviFen.Core); the
+// versions run are kept in DataFolder/versions.json.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,9 +7,11 @@ using System.Reflection;
 
 namespace Xamarin.Essentials
 {
-    public static class AppInfo
+    public static class VersionTracking
     {
-        public static string VersionString
+        static readonly KeptValues history = new KeptValues("versions.json");
+
+        public static string CurrentVersion
         {
             get
             {
@@ -18,13 +20,6 @@ namespace Xamarin.Essentials
                 return app.GetName().Version.ToString(3);
             }
         }
-    }
-
-    public static class VersionTracking
-    {
-        static readonly KeptValues history = new KeptValues("versions.json");
-
-        public static string CurrentVersion => AppInfo.VersionString;
 
         /// <summary>
         /// Adds the running version to the kept history when it is new.
