@@ -1,5 +1,4 @@
 // Stand-in for Plugin.BLE 2.1.x (Plugin.BLE.Abstractions): the value types the app uses.
-using System;
 
 namespace Plugin.BLE.Abstractions
 {

@@ -1,7 +1,6 @@
 // Stand-in for the HTTP services: the email list service's profile-subscription endpoint, the warranty
 // table's record endpoint and the firmware service (firmware info, image download, update reports).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
