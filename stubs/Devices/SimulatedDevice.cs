@@ -250,7 +250,7 @@ namespace JalviFen.Devices
                     break;
                 case BluegigaCommand.Timer when payload.Length >= 6:
                     var seconds = BitConverter.ToUInt32(payload, 0);
-                    kept.TimerEnd = seconds == 0 ? (DateTime?)null : DateTime.UtcNow.AddSeconds(seconds);
+                    kept.TimerEnd = seconds == 0 ? null : DateTime.UtcNow.AddSeconds(seconds);
                     kept.TimerHour = payload[4];
                     kept.TimerMinute = payload[5];
                     if (Product == Products.Breez)
