@@ -35,11 +35,9 @@ namespace JalviFen.Core.Pages.V3
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            // Resets to the disabled state each time the page shows, then takes submit's state
-            // from any bound UserEmail text already present.
+            // Hides the warning each time the page shows and takes submit's state from any bound
+            // UserEmail text already present (none leaves it disabled).
             InvalidEmailWarning.IsVisible = false;
-            SubmitButton.IsEnabled = false;
-            DisabledButton.IsVisible = true;
             EmailEntry_TextChanged(EmailEntry, null);
         }
 

@@ -18,11 +18,9 @@ namespace JalviFen.Core.Pages.V3
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
-			// Reset on every appearance, not only in the constructor; a returning visit then takes
-			// submit's state from the bound email text it kept.
+			// On every appearance, not only in the constructor, the warning is hidden and submit's
+			// state comes from the bound email text kept (none leaves it disabled).
 			InvalidEmailWarning.IsVisible = false;
-			SubmitButton.IsEnabled = false;
-			DisabledButton.IsVisible = true;
 			EmailEntry_TextChanged(EmailEntry, null);
 		}
 
